@@ -1,0 +1,27 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Win32;
+using Syretro.Windows;
+using Syretro.Localization;
+using Syretro.Common.WCFClients.FileService;
+
+namespace Syretro.Controls.AddControls
+{
+    /// <summary>
+    /// Interaction logic for AddFolderButton.xaml
+    /// </summary>
+    public partial class AddFolderButton : Button
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Only loads the XAML content; no handlers are attached in this code.
+        /// </summary>
+        public AddFolderButton()
+        {
+            InitializeComponent();
+        }
+
+        #endregion Constructors
+    }
+}

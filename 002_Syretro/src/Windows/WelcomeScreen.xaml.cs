@@ -1,0 +1,271 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Forms;
+using System.Windows.Media.Imaging;
+using Syretro.Common.Helpers;
+using Syretro.Common.Helpers.UI;
+using Syretro.Controls;
+using AllaRo;
+using TormeBex;
+using MessageBox = Syretro.Common.Helpers.UI.MessageBox;
+
+namespace Syretro.Windows
+{
+    /// <summary>
+    /// Interaction logic for WelcomeScreen.xaml
+    /// </summary>
+    public partial class WelcomeScreen : AdvancedWindow
+    {
+        public WelcomeScreen()
+        {
+            InitializeComponent();
+
+            // Load icon only if not XP
+            if (SystemInfo.OsVersion >= OperatingSystemVersion.Vista)
+            {
+                try
+                {
+                    Uri iconUri = new Uri("pack://application:,,,/Syretro;component/Icons/aero-icon.ico", UriKind.Absolute);
+                    Icon = BitmapFrame.Create(iconUri);
+                }
+                catch
+                {
+
+                }
+            }
+            
+            // Set an event handler to know when to close the dialog
+            this.browser.ScrollBarsEnabled = false;
+            this.browser.DocumentCompleted += browser_DocumentCompleted;
+            this.browser.Navigated += browser_Navigate;
+
+            // Open the file
+            browser.Navigate(Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "Changelog\\index.html"));
+        }
+
+        private string ExtractFilesFromAssembly()
+        {
+            // Get the names of all the resources
+            var resources = Assembly.GetCallingAssembly().GetManifestResourceNames();
+
+            // Only get the changelog ones
+            var changelogResources = resources.Where(l => l.Contains(".Changelog.")).ToList();
+
+            // Create a new mapping containing the actual resource name and the normal name
+            var map = changelogResources.Select(i =>
+                                                    {
+                                                        string r = i;
+                                                        bool replace = false;
+                                                        if (i.Contains(".Changelog."))
+                                                        {
+                                                            r = i.Replace(".Changelog.", "\\");
+                                                            replace = true;
+                                                        }
+                                                        // Resource names use dots for both folders and the
+                                                        // extension, so every dot but the last becomes a
+                                                        // folder separator, e.g. "A.Changelog.css.site.css"
+                                                        // becomes "A\css\site.css" and is then turned back
+                                                        // to "A.Changelog.css\site.css".
+                                                        string[] pathSplit = r.Split('.');
+                                                        string finalPath =
+                                                            String.Join("\\",
+                                                                        pathSplit.Take(pathSplit.Length - 2)) +
+                                                            '.' + pathSplit[pathSplit.Length - 2];
+                                                        // Swapping every backslash back keeps the assembly
+                                                        // prefix as one folder named after the resource
+                                                        // prefix.
+                                                        if (replace) finalPath = finalPath.Replace("\\", ".Changelog.");
+                                                        return new { s = i, normalPath = finalPath };
+                                                    });
+
+            // Temporary path
+            string dir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            dir = Path.Combine(dir, Path.GetRandomFileName());
+
+            // Each retry appends to the previous path, so a collision nests one level deeper
+            // rather than picking a sibling name.
+            while ((File.Exists(dir) || Directory.Exists(dir)))
+            {
+                dir = Path.Combine(dir, Path.GetRandomFileName());
+                // File exists or directory is occupied, re-generate path
+            }
+
+            DirectoryInfo info = Directory.CreateDirectory(dir);
+
+            string final = string.Empty;
+
+            // Extract each file from the map
+            foreach (var r in map)
+            {
+                // Open the file
+                Stream s = Assembly.GetCallingAssembly().GetManifestResourceStream(r.s);
+
+                // Create the file
+                string path = Path.Combine(dir, r.normalPath);
+
+                // Create the directory if it doesn't exist
+                string dirpath = Path.GetDirectoryName(path);
+
+                if (!Directory.Exists(dirpath))
+                {
+                    DirectoryInfo recursiveDir = Directory.CreateDirectory(dirpath);
+                }
+
+                CopyFile(s, path);
+
+                // Any path containing "index.html" overwrites this, so with several matches the
+                // last one extracted is returned; with none the result is an empty string.
+                if (path.Contains("index.html"))
+                {
+                    final = path;
+                }
+            }
+
+            return final;
+        }
+
+        private void CopyFile(Stream source, string destination, int bufferSize = 1024 * 1024, bool resetInputStreamPosition = true)
+        {
+            Stream dest = null;
+
+            try
+            {
+                // FileMode.Create truncates an existing file, so a shorter resource never leaves
+                // stale bytes behind.
+                dest = File.Open(destination, FileMode.Create, FileAccess.Write, FileShare.None);
+
+                // Rewinding only when the stream can seek; a non-seekable stream is copied from
+                // wherever it currently stands.
+                if (resetInputStreamPosition)
+                {
+                    if (source.CanSeek)
+                        source.Position = 0;
+                }
+
+                CopyStream(source, dest, bufferSize);
+            }
+            finally
+            {
+                if (dest != null)
+                    dest.Close();
+            }
+        }
+
+        private void CopyStream(Stream sourceStream, Stream destinationStream, int bufferSize = 4096)  // This does not ignore the Position prop of the input Stream.
+        {
+            var bytes = new byte[bufferSize];
+            int length;
+
+
+            // Read may return fewer bytes than the buffer holds, so only the returned length is
+            // written; zero ends the copy.
+            while ((length = sourceStream.Read(bytes, 0, bytes.Length)) > 0)
+            {
+                destinationStream.Write(bytes, 0, length);
+            }
+        }
+
+
+        /// <summary>
+        /// The main window opens on every close, whether from a "close" link, a successful news hit
+        /// or the user, so the app continues past this screen by any route.
+        /// </summary>
+        private void WelcomeScreen_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // Now open the main window and continue
+            MainWindow mw = new MainWindow();
+            // Setting MainWindow before Show keeps it as the application's main window once this
+            // screen has gone.
+            System.Windows.Application.Current.MainWindow = mw;
+            mw.Show();
+        }
+
+        /// <summary>
+        ///   Handles a document complete event of the MyBrowser control
+        /// </summary>
+        /// <param name="sender"> The source of the event. </param>
+        /// <param name="args"> WebBrowserDocumentCompletedEventArgs that contains the event data. </param>
+        private void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs args)
+        {
+            object jsobj = browser.Document.DomDocument;
+            // Assigning a string to oncontextmenu through late binding reaches the COM DOM, which
+            // has no typed property here; the right-click menu is also turned off on the control
+            // itself.
+            jsobj.GetType().InvokeMember("oncontextmenu", System.Reflection.BindingFlags.SetProperty, null, jsobj, new string[] { "Stop" });
+            browser.IsWebBrowserContextMenuEnabled = false;
+        }
+
+        /// <summary>
+        /// Handles a navigate event of the MyBrowser control
+        /// </summary>
+        /// <param name="sender"> The source of the event. </param>
+        /// <param name="args"> WebBrowserNavigatedEventArgs that contains the event data. </param>
+        private void browser_Navigate(object sender, WebBrowserNavigatedEventArgs args)
+        {
+            // Fix DPI with 120% DPI setting cutting off some content.
+            if (PresentationImageHelper.GetDPI() > 96)
+            {
+                // Above the default 96 DPI the page is zoomed to 90% so it fits the window; this
+                // runs on every navigation.
+                browser.Zoom(90);
+            }
+
+            // A link whose fragment contains "close" ends the screen.
+            if (args.Url.Fragment.Contains("close"))
+            {
+                Close();
+            }
+
+            if (args.Url.Fragment.Contains("news"))
+            {
+                HtmlElementCollection elements = browser.Document.GetElementsByTagName("body");
+                if (elements != null)
+                {
+                    if (elements.Count > 0)
+                    {
+                        // The hit is only reported when the body's scroll attribute does not
+                        // contain "yes".
+                        if (!elements[0].GetAttribute("scroll").Contains("yes"))
+                        {
+                            string url = elements[0].GetAttribute("custom-url");
+                            
+                            // With no custom-url on the body, nothing is sent and the screen stays
+                            // open.
+                            if (string.IsNullOrEmpty(url))
+                            {
+                                return;
+                            }
+
+                            // Track this hit
+                            var helper = new InternetHelper();
+
+                            // The request completes off the UI thread, so Close is marshalled
+                            // through the dispatcher; on failure the screen stays open.
+                            helper.RequestCompleted += (o, eventArgs) =>
+                                                           {
+
+                                                               if (eventArgs.Successful)
+                                                               {
+                                                                   var op = App.CurrentApp.Dispatcher.BeginInvoke((Action) Close);
+                                                               }
+                                                           };
+
+                            // The page's URL must already carry a query string, since the
+                            // parameters are appended starting with "&".
+                            string formatString = "{0}&appname={1}&appver={2}&osver={3}&locale={4}";
+
+                            string final = string.Format(formatString, url, Settings.AppName, Settings.Version, SystemInfo.OsVersion, Settings.Current.Localization);
+
+                            helper.SendGETRequestAsync(final);
+
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using Syretro.Machine;
+
+namespace Syretro.Common.Helpers
+{
+    using System.Diagnostics;
+    using System.IO;
+    public class FileHelper
+    {
+        public static void GrantFileAcess(string filePath)
+        {
+            try {
+                FileInfo fileInfo = new FileInfo(filePath);
+                FileSecurity sec = fileInfo.GetAccessControl();
+                sec.AddAccessRule(new FileSystemAccessRule(
+                    new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                     FileSystemRights.FullControl, InheritanceFlags.None,
+                     PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
+
+                fileInfo.SetAccessControl(sec);
+            }
+            catch (Exception) {
+                Trace.TraceWarning(StringResources.ReadString(1097));
+            }
+        }
+    }
+}
