@@ -96,8 +96,8 @@ namespace Syretro.Common.WCFHelpers
 		public WCFUri() { }
 		public override string Domain 
 		{
-			get { return "."; }
-			// The domain is fixed to the local machine "."; setting it always throws.
+			get { return "localhost"; }
+			// The domain is fixed to the local machine; setting it always throws.
 			set { throw new NotSupportedException(); }
 		}
 		public override string BaseUriStaticPart

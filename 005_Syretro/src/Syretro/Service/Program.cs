@@ -116,19 +116,19 @@ namespace Syretro.Service
             {
                 switch (argsList[0])
                 {
-                    // Exits with code 2 if any process is named after the service. Otherwise it
+                    // Exits with code 2 if another process is named after the service. Otherwise it
                     // falls through to the standard success code.
                     case "--test-instance":
                         foreach (var srv in new[] { ServiceName })
                         {
                             var processes = System.Diagnostics.Process.GetProcessesByName(srv);
-                            if (processes.Length > 0)
+                            if (Array.Exists(processes, p => p.Id != Process.GetCurrentProcess().Id))
                             {
                                 return 2;
                             }
                         }
                         break;
-                    // Each kill is attempted on its own, and failures such as access denied or an
+                    // Each other process is killed on its own, and failures such as access denied or an
                     // already exited process are ignored.
                     case "--kill-instance":
                         try
@@ -141,7 +141,8 @@ namespace Syretro.Service
                             {
                                 try
                                 {
-                                    goodProcesses[i].Kill();
+                                    if (goodProcesses[i].Id != Process.GetCurrentProcess().Id)
+                                        goodProcesses[i].Kill();
                                 }
                                 catch { }
                             }

@@ -85,7 +85,7 @@ namespace Syretro.Service
 
         protected override void OnSessionChange(SessionChangeDescription changeDescription)
         {
-            ProgramBase.Current.Log("OnSessionChange: " + changeDescription.Reason + " session: " + changeDescription.SessionId, LogMessageLevel.High);
+            ProgramBase.Current.Log("OnSessionChange: " + changeDescription.Reason + " session: " + changeDescription.SessionId, LogMessageLevel.Critical);
             switch (changeDescription.Reason)
             {
                 case SessionChangeReason.SessionLock:

@@ -6,7 +6,6 @@ using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
-using Bootstrap;
 using Syretro.Common.Logging;
 using Syretro.Common.WCFClients.FileService.EventArguments;
 using Syretro.Common.WCFClients.FileService.Model;
