@@ -134,10 +134,9 @@ namespace Syretro.Core
             }
 
             byte? ft = StaticResources.ENHeaderFileTypeRegular;
-            // The match is on the whole attribute set, so only a value of exactly one listed flag
-            // selects a branch; Directory combined with another flag falls to default and stays
-            // regular.
-            switch (finfo.Attributes)
+            // A folder selects the directory branch whatever other flags it has; for anything else
+            // the match is on the whole attribute set, and an unlisted value stays regular.
+            switch (Directory.Exists(aPath) ? FileAttributes.Directory : finfo.Attributes)
             {
                 case FileAttributes.Directory:
                     ft = StaticResources.ENHeaderFileTypeDirectory;

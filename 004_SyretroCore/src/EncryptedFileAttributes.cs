@@ -1,0 +1,16 @@
+namespace Syretro.Core
+{
+    /// <summary>
+    /// Keys of EncryptedArchiveItem.Attributes.
+    /// </summary>
+    public enum EncryptedFileAttributes
+    {
+        FileType,
+        FileSize,
+        FileCreationDate,
+        FileModificationDate,
+        FileOwnerAccountID,
+        FileGroupOwnerAccountID,
+        FilePosixPermissions
+    }
+}
