@@ -409,9 +409,8 @@ namespace Syretro.Core
                 Copy(source, output, item);
                 if (item.Compressed)
                     output.Dispose();
-                if (encrypted != mac)
-                    encrypted.FlushFinalBlock();
-                mac.FlushFinalBlock();
+                // A CryptoStream's final block also flushes the CryptoStream it writes to.
+                encrypted.FlushFinalBlock();
                 item.Hmac = Has(StaticResources.ENFlagHmacFiles) ? hmac.Hash : null;
             }
         }
