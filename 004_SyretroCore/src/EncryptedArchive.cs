@@ -22,7 +22,7 @@ namespace Syretro.Core
     /// </summary>
     public class EncryptedArchive : IEncryptedArchive
     {
-        public static readonly uint ArchiveVersion = 1;
+        private static readonly uint ArchiveVersion = 1;
         private static readonly uint CreateFlags = StaticResources.ENFlagEncryptFiles | StaticResources.ENFlagEncryptDirectory
             | StaticResources.ENFlagHmacFiles | StaticResources.ENFlagHmacDirectory | StaticResources.ENFlagCompressFiles;
 
@@ -188,6 +188,7 @@ namespace Syretro.Core
         /// </summary>
         public bool Open()
         {
+            m_error = null;
             m_locator = null;
             m_items = null;
             try
@@ -227,6 +228,7 @@ namespace Syretro.Core
         /// </summary>
         public bool ReadDirectory(string password)
         {
+            m_error = null;
             if (m_locator == null && !Open())
                 return false;
             m_items = null;
@@ -500,7 +502,8 @@ namespace Syretro.Core
             return Path.Combine(outputDirectory, item.Path.Replace('/', Path.DirectorySeparatorChar));
         }
 
-        // Cipher key (16, 24 or 32 bytes by the selector) and then HMAC key, from one PBKDF2 stream.
+        // Cipher key (16, 24 or 32 bytes by the selector) and then HMAC key, from one PBKDF2
+        // (Rfc2898DeriveBytes, HMAC-SHA1) stream over the password and the master salt.
         private void DeriveKeys(string password)
         {
             using (var kdf = new Rfc2898DeriveBytes(password, m_locator.Salt, (int)StaticResources.ENCR_PBKDF2_ROUNDS))
