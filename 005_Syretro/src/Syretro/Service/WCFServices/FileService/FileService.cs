@@ -28,6 +28,7 @@ namespace Syretro.Service.WCFServices.FileService {
 
 		private void ResetFileManager() {
 			_fileManager = new CryptWorker();
+			_startTime = DateTime.MinValue;
 			_fileManager.ProgressChanged += fileManager_ProgressChanged;
 			_fileManager.ProcessStarted += fileManager_ProcessStarted;
 			_fileManager.ErrorOccured += fileManager_ErrorOccured;
@@ -296,6 +297,7 @@ namespace Syretro.Service.WCFServices.FileService {
 			if (e.Percent <= 100) {
 				if (_startTime == DateTime.MinValue) {
 					_startTime = DateTime.Now;
+					_lastPercentage = e.Percent;
 
 					DoProgressChanged(e.Percent, new TimeSpan());
 					return;
@@ -304,12 +306,12 @@ namespace Syretro.Service.WCFServices.FileService {
                     var percentage = e.Percent - _lastPercentage;
 					var span = DateTime.Now - _startTime;
 
-					if (span.Milliseconds == 0 || percentage == 0) {
+					if (span.TotalMilliseconds == 0 || percentage == 0) {
 						DoProgressChanged(e.Percent, TimeSpan.FromSeconds(0));
 						return;
 					}
 
-                    var percSpeed = percentage / span.Milliseconds;
+                    var percSpeed = percentage / span.TotalMilliseconds;
 
 					var msLeft = (100 - e.Percent) / percSpeed;
 
@@ -320,8 +322,6 @@ namespace Syretro.Service.WCFServices.FileService {
 						DoProgressChanged(e.Percent, TimeSpan.FromMilliseconds(msLeft));
 					}
 				}
-
-				_lastPercentage = e.Percent;
 			}
 		}
 
