@@ -1,5 +1,4 @@
 using System;
-using JalnoNex.Framework;
 
 namespace Syretro.Localization
 {

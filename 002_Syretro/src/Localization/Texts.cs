@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using DotMac;
 
 
 namespace Syretro.Localization
@@ -106,6 +105,9 @@ namespace Syretro.Localization
         public String Button_Save { get; set; }
         public String Button_OK { get; set; }
         public String Button_OpenFolder { get; set; }
+        public String Button_AddFiles { get; set; }
+        public String Button_Restore { get; set; }
+        public String Button_Leave { get; set; }
         public String Size_Zero { get; set; }
         public String Size_B { get; set; }
         public String Size_KB { get; set; }
@@ -114,6 +116,14 @@ namespace Syretro.Localization
         public String Encrypt { get; set; }
         public String Decrypt { get; set; }
         public String Message_AddFile_Warning { get; set; }
+        public String Message_Copy_Save_Error { get; set; }
+        public String MessboxWindowDontHaveAPermission { get; set; }
+        public String ExitMessage { get; set; }
+        /// <summary>
+        /// Keeps its {0} (the file name): RestoreMessage is formatted with it after loading.
+        /// </summary>
+        [Ignore]
+        public String RestoreMessage { get; set; }
         /// <summary>
         /// Marked properties keep their placeholders exactly as loaded.
         /// </summary>

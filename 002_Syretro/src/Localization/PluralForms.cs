@@ -1,0 +1,15 @@
+namespace Syretro.Localization
+{
+    /// <summary>
+    /// The plural rules PluralRule.GetPrularForm applies, by their rule numbers.
+    /// </summary>
+    public enum PluralForms
+    {
+        CMPluralRuleUnknown,
+        CMPluralRule0,
+        CMPluralRule1,
+        CMPluralRule2,
+        CMPluralRule7,
+        CMPluralRule9
+    }
+}
