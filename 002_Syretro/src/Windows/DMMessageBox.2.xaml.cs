@@ -61,7 +61,7 @@ namespace Syretro.Windows
 
             // The window icon is loaded only on XP or later. Only the parameterless constructor
             // does this; the public constructor leaves the default icon.
-            if (SystemInfo.OsVersion >= OSVersion.XP)
+            if (SystemInfo.OsVersion >= ReadableOSVersion.WindowsXP)
             {
                 // A missing or unreadable logo file is ignored, and the window keeps its default
                 // icon.
@@ -107,8 +107,8 @@ namespace Syretro.Windows
         #region Properties
 
         /// <summary>
-        /// Starts as None and stays None unless a button sets it. Closing from the title bar and
-        /// pressing Cancel therefore give the same result.
+        /// Starts as None and stays None unless a button or the caller sets it, so closing from
+        /// the title bar keeps the value set before ShowDialog.
         /// </summary>
         private MessageBoxResult _result = MessageBoxResult.None;
         public MessageBoxResult Result
@@ -198,12 +198,11 @@ namespace Syretro.Windows
                     Button_Yes.Focus();
                     break;
 
-                // Any other value, YesNoCancel included, shows the first button and Cancel while
-                // No stays hidden.
+                // Any other value, YesNoCancel included, shows all three buttons.
                 default:
                     Button_Yes.Visibility = Visibility.Visible;
                     Button_Yes.Focus();
-                    Button_No.Visibility = Visibility.Hidden;
+                    Button_No.Visibility = Visibility.Visible;
                     Button_Cancel.Visibility = Visibility.Visible;
                     break;
             }
@@ -264,9 +263,7 @@ namespace Syretro.Windows
 
         private void Button_Cancel_OnClick(object sender, RoutedEventArgs e)
         {
-            // Cancel maps to None rather than MessageBoxResult.Cancel, so it matches a window
-            // closed without any button.
-            Result = MessageBoxResult.None;
+            Result = MessageBoxResult.Cancel;
             Close();
         }
         #endregion

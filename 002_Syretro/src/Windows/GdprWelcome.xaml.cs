@@ -24,6 +24,7 @@ namespace Syretro.Windows
 
 		private void AcceptTermsButton_OnClick(object sender, RoutedEventArgs e)
 		{
+			IsClosed = true;
 			// Setting DialogResult makes ShowDialog return true to the caller. WPF allows it only
 			// when this window was opened with ShowDialog.
 			DialogResult = true;

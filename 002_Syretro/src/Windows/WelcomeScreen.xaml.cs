@@ -11,7 +11,6 @@ using Syretro.Common.Helpers.UI;
 using Syretro.Controls;
 using AllaRo;
 using TormeBex;
-using MessageBox = Syretro.Common.Helpers.UI.MessageBox;
 
 namespace Syretro.Windows
 {
@@ -25,7 +24,7 @@ namespace Syretro.Windows
             InitializeComponent();
 
             // Load icon only if not XP
-            if (SystemInfo.OsVersion >= OperatingSystemVersion.Vista)
+            if (SystemInfo.OsVersion >= ReadableOSVersion.WindowsVista)
             {
                 try
                 {
