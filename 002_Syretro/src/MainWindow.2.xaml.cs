@@ -98,7 +98,7 @@ namespace Syretro
 
 			InitializeComponent();
 
-			if (SystemInfo.OsVersion >= OSVersion.WindowsVistaSP2)
+			if (SystemInfo.OsVersion >= ReadableOSVersion.WindowsVista)
 				try
 				{
 					Icon = BitmapFrame.Create(new Uri(@"pack://application:,,,/Syretro;component/Resources/Icon16.ico", UriKind.Absolute));
@@ -565,7 +565,7 @@ namespace Syretro
 			Application.Current.Dispatcher.Invoke(new Action(ScheduleEmptyResultFinish));
 
 			var continuation = onProgressTcs.Task.ContinueWith(t => OnProgressDone(e.Parameter),
-				TaskScheduler.FromCurrentSynchronizationContext());
+				TaskScheduler.Default);
 		}
 
 		private void ScheduleEmptyResultFinish()

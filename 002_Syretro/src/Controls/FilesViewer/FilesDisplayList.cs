@@ -220,7 +220,7 @@ namespace Syretro.Controls.FilesViewer
                                         }
                                         }
                                 }
-                                else if (SystemInfo.OsVersion > Common.Helpers.OperatingSystem.WindowsSeven)
+                                else if (SystemInfo.OsVersion > ReadableOSVersion.WindowsSeven)
                                 {
                                     // On systems newer than Windows 7 the shell thumbnail is used.
                                     // BiggerSizeOk lets it return a larger image than requested.
