@@ -565,7 +565,7 @@ namespace Syretro
 			Application.Current.Dispatcher.Invoke(new Action(ScheduleEmptyResultFinish));
 
 			var continuation = onProgressTcs.Task.ContinueWith(t => OnProgressDone(e.Parameter),
-				TaskScheduler.Default);
+				TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
 		private void ScheduleEmptyResultFinish()

@@ -12,6 +12,8 @@ using Xunit;
 
 namespace Syretro.Tests.Service
 {
+    using Program = Syretro.Service.Program;
+
     /// <summary>
     /// Tests that point the program data folder at a temporary one, or open the service's pipes,
     /// run one at a time.

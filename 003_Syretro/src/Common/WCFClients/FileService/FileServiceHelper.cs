@@ -12,9 +12,10 @@ namespace Syretro.Common.WCFClients.FileService
 {
     /// <summary>
     /// The client's duplex channel to the service's file service. Calls are forwarded as they are;
-    /// the service's callbacks come back as events, on a WCF thread rather than the UI thread.
+    /// the service's callbacks come back as events through the synchronization context of the
+    /// thread that opened the channel, the UI thread in the client.
     /// </summary>
-    [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class FileServiceHelper : IFileServiceCallback
     {
         private static readonly FileServiceHelper _current = new FileServiceHelper();
