@@ -15,8 +15,8 @@ namespace Syretro.Common.Helpers
                 FileInfo fileInfo = new FileInfo(filePath);
                 FileSecurity sec = fileInfo.GetAccessControl();
                 sec.AddAccessRule(new FileSystemAccessRule(
-                    new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                     FileSystemRights.FullControl, InheritanceFlags.None,
+                    new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
+                     FileSystemRights.Modify, InheritanceFlags.None,
                      PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
 
                 fileInfo.SetAccessControl(sec);
