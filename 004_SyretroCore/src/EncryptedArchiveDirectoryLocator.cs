@@ -241,18 +241,17 @@ namespace Syretro.Core
 
                     // optional
                     // preview length
-                    uint el = reader.ReadUInt32();
+                    uint el = dataLeft >= 4 ? reader.ReadUInt32() : 0;
                     if (dataLeft >= 8 && el == StaticResources.ENHeaderElementArchivePreview)
                     {
                         uint preview_length = reader.ReadUInt32();
-                        // The sum is unsigned 32-bit, so a preview length near uint.MaxValue wraps
-                        // around and can pass this check.
-                        if (dataLeft < (preview_length + 8))
+                        // The sum is taken in 64 bits, so a preview length near uint.MaxValue cannot wrap.
+                        if (dataLeft < ((ulong)preview_length + 8))
                             return false;
                         Preview = reader.ReadBytes((int)preview_length);
                         dataLeft -= (preview_length + 8);
 
-                        el = reader.ReadUInt32();
+                        el = dataLeft >= 4 ? reader.ReadUInt32() : 0;
                     }
 
                     // password hint length

@@ -119,7 +119,7 @@ namespace Syretro.Core
 
         /// <summary>
         /// Fills this item from a file or folder on disk; returns false if FileInfo cannot be built
-        /// for the path, and the error argument is never written.
+        /// for the path or nothing is there, and the error argument is never written.
         /// </summary>
         public bool ItemFromPath(string aPath, EncryptedError error)
         {
@@ -132,6 +132,8 @@ namespace Syretro.Core
             {
                 return false;
             }
+            if (!finfo.Exists && !Directory.Exists(aPath))
+                return false;
 
             byte? ft = StaticResources.ENHeaderFileTypeRegular;
             // A folder selects the directory branch whatever other flags it has; for anything else
@@ -171,8 +173,6 @@ namespace Syretro.Core
 
                 if (ft == StaticResources.ENHeaderFileTypeRegular)
                 {
-                    // For a missing file Length throws FileNotFoundException, which is not caught
-                    // here.
                     Attributes[EncryptedFileAttributes.FileSize] = (ulong)finfo.Length;
                 }
                 else
