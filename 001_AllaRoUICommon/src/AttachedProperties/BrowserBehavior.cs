@@ -4,6 +4,10 @@ using System.Windows.Navigation;
 
 namespace AllaRo.UI.Common.AttachedProperties {
     public class BrowserBehavior {
+        // The Navigated handler that the last Html or HtmlBody change added; the next change removes it.
+        static readonly DependencyProperty NavigatedHandlerProperty =
+            DependencyProperty.RegisterAttached("NavigatedHandler", typeof (NavigatedEventHandler), typeof (BrowserBehavior));
+
         #region HTML
 
         public static readonly DependencyProperty HtmlProperty =
@@ -22,8 +26,10 @@ namespace AllaRo.UI.Common.AttachedProperties {
         static void OnHtmlChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e) {
             WebBrowser webBrowser = dependencyObject as WebBrowser;
             if (webBrowser != null) {
-                webBrowser.Navigate((e.NewValue as string) ?? "");
-                webBrowser.Navigated += delegate(object sender, NavigationEventArgs args) {
+                // An address cannot be empty: a cleared value shows a blank page.
+                webBrowser.Navigate(string.IsNullOrEmpty(e.NewValue as string) ? "about:blank" : (string) e.NewValue);
+                webBrowser.Navigated -= (NavigatedEventHandler) webBrowser.GetValue(NavigatedHandlerProperty);
+                NavigatedEventHandler handler = delegate(object sender, NavigationEventArgs args) {
                     //Hide horizontal scrollbar
                     webBrowser.InvokeScript("execScript", new object[] { "document.body.style.overflowX ='hidden'", "JavaScript" });
                     //Disables RMB
@@ -36,6 +42,8 @@ namespace AllaRo.UI.Common.AttachedProperties {
 } catch (e) {}";
                     webBrowser.InvokeScript("execScript", new object[] {script, "JavaScript"});
                 };
+                webBrowser.SetValue(NavigatedHandlerProperty, handler);
+                webBrowser.Navigated += handler;
             }
         }
 
@@ -59,8 +67,13 @@ namespace AllaRo.UI.Common.AttachedProperties {
         static void OnHtmlBodyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e) {
             WebBrowser webBrowser = dependencyObject as WebBrowser;
             if (webBrowser != null) {
-                webBrowser.NavigateToString((e.NewValue as string) ?? "");
-                webBrowser.Navigated += delegate(object sender, NavigationEventArgs args) {
+                // NavigateToString refuses an empty text: a cleared value shows a blank page.
+                if (string.IsNullOrEmpty(e.NewValue as string))
+                    webBrowser.Navigate("about:blank");
+                else
+                    webBrowser.NavigateToString((string) e.NewValue);
+                webBrowser.Navigated -= (NavigatedEventHandler) webBrowser.GetValue(NavigatedHandlerProperty);
+                NavigatedEventHandler handler = delegate(object sender, NavigationEventArgs args) {
                     //Hide horizontal scrollbar
                     webBrowser.InvokeScript("execScript", new object[] { "document.body.style.overflowX ='hidden'", "JavaScript" });
                     //Disables RMB
@@ -73,6 +86,8 @@ namespace AllaRo.UI.Common.AttachedProperties {
 } catch (e) {}";
                     webBrowser.InvokeScript("execScript", new object[] {script, "JavaScript"});
                 };
+                webBrowser.SetValue(NavigatedHandlerProperty, handler);
+                webBrowser.Navigated += handler;
             }
         }
 
