@@ -47,7 +47,7 @@ namespace App.Markers
       client.DownloadCompleted += new EventHandler<DownloadCompletedArgs>(this.OnDownloadCompleted);
       // The rnd value changes the URL on each call, which helps keep caches from returning an
       // earlier copy of the feed.
-      client.Download(url, IntValues.Get(1988) != 0);
+      client.DownloadFile(url, IntValues.Get(1988) != 0);
       MenuToken.Invoke(StringResources.Get(4089));
     }
 
@@ -58,9 +58,9 @@ namespace App.Markers
       {
         if (!args.Success)
         {
-          if (!HttpFileClient.IsCancelled)
+          if (!((HttpFileClient)sender).IsCancelled)
           {
-            completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.DownloadFailed, args.Error);
+            completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.ConnectionProblem, args.Error);
           }
           else
           {
@@ -92,7 +92,7 @@ namespace App.Markers
             // so an empty list here means no candidate survived.
             if (FeedItems.Call(feed).Count == 0)
             {
-              completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.NoUpdateAvailable, null);
+              completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.UpdateDoesNotExist, null);
             }
             else
             {
@@ -109,7 +109,7 @@ namespace App.Markers
               }
               if (FeedItems.Call(feed).Count == 0)
               {
-                completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.NoUpdateAvailable, null);
+                completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.UpdateDoesNotExist, null);
               }
               else
               {
@@ -120,12 +120,12 @@ namespace App.Markers
         }
         // Raised once for every download outcome, so listeners always get a result; any exception
         // thrown while building it, or thrown by a handler, falls to the catch below and is
-        // reported as Error instead.
+        // reported as CheckError instead.
         this.OnUpdateCheckCompleted(completedEventArgs);
       }
       catch
       {
-        completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.Error, null);
+        completedEventArgs = new UpdateCheckCompletedEventArgs(UpdateCheckResults.CheckError, null);
         this.OnUpdateCheckCompleted(completedEventArgs);
       }
     }
@@ -189,12 +189,19 @@ namespace App.Markers
           // filter is then skipped.
           return string.Empty;
         }
-        object obj = registryKey.GetValue(this.versionValueName);
+        object obj;
+        try
+        {
+          obj = registryKey.GetValue(this.versionValueName);
+        }
+        finally
+        {
+          registryKey.Close();
+        }
         if (obj == null)
         {
           return string.Empty;
         }
-        registryKey.Close();
         return obj.ToString();
       }
       catch (Exception)

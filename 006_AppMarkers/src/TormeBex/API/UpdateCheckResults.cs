@@ -1,7 +1,7 @@
 namespace TormeBex.API
 {
     /// <summary>
-    /// Members take implicit values 0 to 5, so reordering renumbers them.
+    /// Members take implicit values 0 to 6, so reordering renumbers them.
     /// </summary>
     public enum UpdateCheckResults
     {
@@ -10,6 +10,7 @@ namespace TormeBex.API
         ValidationError,
         ParseError,
         UpdateDoesNotExist,
-        UpdateExist
+        UpdateExist,
+        Cancelled
     };
 }
