@@ -9,6 +9,7 @@ namespace App.Markers
         public static bool VerifyFile(string filePath, string signature, string publicKey)
         {
             bool result;
+            System.Security.Cryptography.DSACryptoServiceProvider dsa = null;
             try
             {
                 string keyHeader = StringResources.Get(1);
@@ -34,7 +35,7 @@ namespace App.Markers
                 cspParameters.ProviderType = IntValues.Get(0);
                 cspParameters.KeyNumber = IntValues.Get(4);
                 cspParameters.KeyContainerName = StringResources.Get(112);
-                System.Security.Cryptography.DSACryptoServiceProvider dsa = StaticHolder97.Create(cspParameters);
+                dsa = StaticHolder97.Create(cspParameters);
                 // Key persistence in the CSP is set from a configured value before the public
                 // parameters are imported.
                 KeyPersistence.Invoke(dsa, IntValues.Get(8) != 0);
@@ -75,6 +76,11 @@ namespace App.Markers
             }
             catch
             {
+                // A failed import or check releases the provider too.
+                if (dsa != null)
+                {
+                    StaticHolder07.Invoke(dsa);
+                }
                 result = (IntValues.Get(20) != 0);
             }
             return result;

@@ -230,6 +230,9 @@ namespace App.Markers
 
         private HttpWebRequest CreateRequest(string address)
         {
+            // Each transfer starts uncancelled, so a Restore of an earlier one does not stop it.
+            this.cancelled = false;
+
             // This global setting applies to the whole process, not only this request, so a POST
             // is sent without first waiting for a 100-Continue reply.
             ServicePointManager.Expect100Continue = false;
@@ -265,6 +268,10 @@ namespace App.Markers
 
         private HttpWebRequest CreateUploadRequest(string address, byte[] data)
         {
+            // Each upload starts neither stopped nor cancelled by an earlier one.
+            this.stopped = false;
+            this.cancelled = false;
+
             ServicePointManager.Expect100Continue = false;
 
             Uri uri;
@@ -308,7 +315,17 @@ namespace App.Markers
                 if (this.stopped == false)
                 {
 
-                    stream.Write(chunkBuffer, 0, chunkBuffer.Length);
+                    try
+                    {
+                        stream.Write(chunkBuffer, 0, chunkBuffer.Length);
+                    }
+                    catch
+                    {
+                        // A failed write leaves the body partial: the request is aborted, which
+                        // also releases its connection.
+                        httpWebRequest.Abort();
+                        throw;
+                    }
 
                     sent += chunk;
                 }
@@ -519,7 +536,8 @@ namespace App.Markers
 
                 this.CopyResponse(response, target);
 
-                result = new DownloadCompletedArgs(target, true);
+                // A cancelled copy has closed the target part-way, so it is not a success.
+                result = new DownloadCompletedArgs(target, this.cancelled == false);
             }
             catch (Exception ex)
             {
@@ -658,7 +676,7 @@ namespace App.Markers
 
                     this.CopyResponse(response, target);
 
-                    result = new DownloadCompletedArgs(target, true);
+                    result = new DownloadCompletedArgs(target, this.cancelled == false);
                 }
                 else
                 {
