@@ -146,8 +146,7 @@ namespace App.SystemInfo
         }
         public void Cancel()
         {
-            // Nothing in this class resets cancelled, so once it is set, every later transfer on
-            // this instance stops at its first read.
+            // Creating the next request clears cancelled, so only the transfer under way stops.
             cancelled = ResourceReader.ReadInt32(124) != 0;
             // Clears the pause state so a paused transfer can move on to the cancel check.
             pauseGate.IsPaused = false;
@@ -158,8 +157,8 @@ namespace App.SystemInfo
         }
         public void Abort()
         {
-            // aborted is only checked on the POST paths, never while a GET response is read. It is
-            // never reset either.
+            // aborted is only checked on the POST paths, never while a GET response is read. The
+            // next POST request clears it.
             aborted = true;
         }
         public void SetMimeType(string value)
@@ -168,6 +167,7 @@ namespace App.SystemInfo
         }
         private HttpWebRequest CreateGetRequest(string url)
         {
+            cancelled = false;
             // Expect100Continue is a process-wide ServicePointManager setting, so this changes it
             // for every request in the process, not just this one.
             ServicePointManager.Expect100Continue = ResourceReader.ReadInt32(136) != 0;
@@ -205,6 +205,8 @@ namespace App.SystemInfo
         }
         private HttpWebRequest CreatePostRequest(string url, byte[] data)
         {
+            cancelled = false;
+            aborted = false;
             ServicePointManager.Expect100Continue = ResourceReader.ReadInt32(140) != 0;
             Uri requestUri = null;
             if (baseUrl != null)
@@ -245,7 +247,17 @@ namespace App.SystemInfo
                 Buffer.BlockCopy(data, written, chunk, 0, count);
                 if (!aborted)
                 {
-                    requestStream.Write(chunk, 0, chunk.Length);
+                    try
+                    {
+                        requestStream.Write(chunk, 0, chunk.Length);
+                    }
+                    catch
+                    {
+                        // A failed write leaves the body partial: the request is aborted, which
+                        // also releases its connection.
+                        request.Abort();
+                        throw;
+                    }
                     written += count;
                 }
             }

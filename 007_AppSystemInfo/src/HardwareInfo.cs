@@ -54,12 +54,15 @@ namespace App.SystemInfo
 		{
 			string tResult = string.Empty;
 			try {
-				var mos = new System.Management.ManagementObjectSearcher("_a7ebe8517760c628ef690cfee1d5b663");
-				foreach (var item in mos.Get()) {
-					System.Management.ManagementObject mo = (System.Management.ManagementObject)item;
-					tResult = mo.Properties["UUID"].Value.ToString();
-					// Only the first returned object is used.
-					break;
+				using (var mos = new System.Management.ManagementObjectSearcher("_a7ebe8517760c628ef690cfee1d5b663"))
+				using (var moc = mos.Get()) {
+					foreach (var item in moc) {
+						using (System.Management.ManagementObject mo = (System.Management.ManagementObject)item) {
+							tResult = mo.Properties["UUID"].Value.ToString();
+						}
+						// Only the first returned object is used.
+						break;
+					}
 				}
 				tResult = tResult.Replace("_4a8ab7449dddb8a9632d463b4ac29430", "");
 				tResult = tResult.Replace("_a68b07eda05c67ac48a1fb4a10a0623f", "");

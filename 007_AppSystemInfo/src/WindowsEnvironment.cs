@@ -305,25 +305,30 @@ namespace App.SystemInfo
         /// </summary>
         public static string GetFirstWmiValue()
         {
-            ManagementObjectSearcher searcher =
+            using (ManagementObjectSearcher searcher =
                 ProbeHolder031.Invoke(
                     StringTable.ReadString(1392),
                     StringTable.ReadString(1413)
-                );
-
-            foreach (ManagementObject managementObject in
-                ProbeHolder019.Run(searcher))
+                ))
+            using (ManagementObjectCollection results = ProbeHolder019.Run(searcher))
             {
-                try
+                foreach (ManagementObject managementObject in results)
                 {
-                    return ProbeHolder064.Run(
-                                DefaultHolder102.Run(
-                                    managementObject, StringTable.ReadString(1462)
-                                )
-                            );
+                    try
+                    {
+                        return ProbeHolder064.Run(
+                                    DefaultHolder102.Run(
+                                        managementObject, StringTable.ReadString(1462)
+                                    )
+                                );
+                    }
+                    catch
+                    { }
+                    finally
+                    {
+                        managementObject.Dispose();
+                    }
                 }
-                catch
-                { }
             }
 
             return null;
@@ -334,24 +339,30 @@ namespace App.SystemInfo
         /// </summary>
         public static string GetFirstWmiValueSecond()
         {
-            ManagementObjectSearcher searcher =
+            using (ManagementObjectSearcher searcher =
                 ProbeHolder031.Invoke(
                     StringTable.ReadString(1392),
                     StringTable.ReadString(1487)
-                );
-            foreach (ManagementObject managementObject in
-                ProbeHolder019.Run(searcher))
+                ))
+            using (ManagementObjectCollection results = ProbeHolder019.Run(searcher))
             {
-                try
+                foreach (ManagementObject managementObject in results)
                 {
-                    return ProbeHolder064.Run(
-                                DefaultHolder102.Run(
-                                    managementObject, StringTable.ReadString(1556)
-                                )
-                            );
+                    try
+                    {
+                        return ProbeHolder064.Run(
+                                    DefaultHolder102.Run(
+                                        managementObject, StringTable.ReadString(1556)
+                                    )
+                                );
+                    }
+                    catch
+                    { }
+                    finally
+                    {
+                        managementObject.Dispose();
+                    }
                 }
-                catch
-                { }
             }
 
             return null;
