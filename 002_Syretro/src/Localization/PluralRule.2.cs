@@ -13,7 +13,7 @@ namespace Syretro.Localization
         {
             PluralForms pluralRuile = PluralForms.CMPluralRule0;
             if (Settings.Current.Localization == "pl" || Settings.Current.Localization == "ru" ||
-                Settings.Current.Localization == "sk" || Settings.Current.Localization == "uk")
+                Settings.Current.Localization == "uk")
             {
                 pluralRuile = PluralForms.CMPluralRule7;
             }
@@ -25,7 +25,7 @@ namespace Syretro.Localization
             {
                 pluralRuile = PluralForms.CMPluralRule2;
             }
-            else if (Settings.Current.Localization == "cs")
+            else if (Settings.Current.Localization == "cs" || Settings.Current.Localization == "sk")
             {
                 pluralRuile = PluralForms.CMPluralRule9;
             }
@@ -66,7 +66,7 @@ namespace Syretro.Localization
             int localForm = GetPrularForm(itemsCount);
             string InnerText = "";
             string OuterText = "";
-            foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Static))
+            foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var ignoreAttr = prop.GetCustomAttributes(typeof(IgnoreAttribute), false);
                 var lotalizAttr = prop.GetCustomAttributes(typeof(LocalisationTypeAttribute), false);
@@ -76,10 +76,10 @@ namespace Syretro.Localization
                     var currentLocalizAttr = lotalizAttr.Any() ? lotalizAttr[0] as LocalisationTypeAttribute : null;
                     if (currentAttr != null)
                     {
-                        if (currentAttr.InnerText && currentLocalizAttr != null)
+                        // The unit flags pick the inner text: hours the seconds texts, days
+                        // the minutes texts.
+                        if (currentAttr.InnerText && currentLocalizAttr != null && currentLocalizAttr.LocaleType == (useHours ? LocalizationTypes.Second : LocalizationTypes.Minute))
                         {
-                            // When several properties match, the last one enumerated wins, and the
-                            // reflection order is not fixed.
                             if (prop.Name.Contains(string.Format("_{0}_", localForm)))
                             {
                                 InnerText = prop.GetValue(Texts.Current, null).ToString();
@@ -111,7 +111,7 @@ namespace Syretro.Localization
         {
             int localForm = GetPrularForm(itemsCount);
 
-            foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Static))
+            foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var ignoreAttr = prop.GetCustomAttributes(typeof(IgnoreAttribute), false);
                 var lotalizAttr = prop.GetCustomAttributes(typeof(LocalisationTypeAttribute), false);

@@ -89,8 +89,8 @@ namespace Syretro.Localization
             string innerText = "";
             string outerText = "";
 
-            // Scans every public instance property of Texts. A later match overwrites an earlier
-            // one, so reflection order decides between several matching names.
+            // Scans every public instance property of Texts. The unit flags pick the inner text:
+            // hours the seconds texts, days (the default) the minutes texts.
             foreach (PropertyInfo pi in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var ignoreAttributes = pi.GetCustomAttributes(typeof(IgnoreAttribute), false);
@@ -102,7 +102,7 @@ namespace Syretro.Localization
                     LocalisationTypeAttribute localeType = localeTypeAttribute.Any() ? localeTypeAttribute[0] as LocalisationTypeAttribute : null;
                     if (ignoreAttribute != null)
                     {
-                        if (ignoreAttribute.InnerText && localeType != null)
+                        if (ignoreAttribute.InnerText && localeType != null && localeType.LocaleType == (useHours ? LocalizationTypes.Second : LocalizationTypes.Minute))
                         {
                             // Matching is by substring, so the form digit may appear anywhere in
                             // the property name.

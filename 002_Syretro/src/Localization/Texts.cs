@@ -53,6 +53,7 @@ namespace Syretro.Localization
             System.IO.Stream file = Assembly.GetAssembly(typeof(Texts)).GetManifestResourceStream(localizationPath);
 
             _current = reader.Deserialize(file) as Texts;
+            file.Close();
 
 
             // Only public instance properties are visited, so the static Current is never touched.

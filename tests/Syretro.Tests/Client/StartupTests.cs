@@ -141,6 +141,26 @@ namespace Syretro.Tests.Client
 
             Assert.Equal(forms, counts.Select(PluralRule.GetPrularForm).ToArray());
         }
+
+        // The ETA texts: the unit flags choose between the minutes and the seconds texts.
+        [Fact]
+        public void PluralStringForDaysTakesTheUnitItsFlagsName()
+        {
+            var current = typeof(Texts).GetField("_current", BindingFlags.NonPublic | BindingFlags.Static);
+            using (var stream = typeof(Texts).Assembly.GetManifestResourceStream("Syretro.Localization.EngUS.xml"))
+                current.SetValue(null, new XmlSerializer(typeof(Texts)).Deserialize(stream));
+            try
+            {
+                Settings.Current.Localization = "English";
+
+                Assert.Equal("2 minutes left", PluralRule.GetPluralStringForDays(2));
+                Assert.Equal("1 second left", PluralRule.GetPluralStringForDays(1, false, true));
+            }
+            finally
+            {
+                current.SetValue(null, null);
+            }
+        }
     }
 
     public class StartupTextsTests
