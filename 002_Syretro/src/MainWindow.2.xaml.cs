@@ -164,8 +164,8 @@ namespace Syretro
 
 		private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
 		{
-			// An unsaved result prompts first. Yes saves and continues, Cancel aborts the close,
-			// No discards the result.
+			// An unsaved result prompts first. Yes saves and continues once saved, Cancel aborts the
+			// close, No discards the result.
 			if (!restored)
 			{
 				var msg = string.Format(Texts.Current.RestoreMessage, Path.GetFileName(passboxPassword));
@@ -180,7 +180,9 @@ namespace Syretro
 				if (dmMsgbox.Result == MessageBoxResult.Yes)
 				{
 					SaveButton_OnClick(sender, new RoutedEventArgs());
-					restored = true;
+					// A cancelled or failed save keeps the result and stops here.
+					if (!restored)
+						return;
 				}
 				else if (dmMsgbox.Result == MessageBoxResult.Cancel)
 					return;
@@ -551,7 +553,7 @@ namespace Syretro
 
 						rollingAnim = Grid3DView.CreateAnimationList(this)
 							.LinearMarginSlideTo(bottom: 160)
-							.Begin(delegate { onProgressTcs.SetResult(true); });
+							.Begin(delegate { onProgressTcs.TrySetResult(true); });
 						ETA = e.ETA.TotalSeconds;
 					}));
 				});
@@ -586,7 +588,7 @@ namespace Syretro
 						.LinearMarginSlideTo(bottom: 160)
 						.Begin(delegate
 						{
-							onProgressTcs.SetResult(true);
+							onProgressTcs.TrySetResult(true);
 							_isProcessRunning = false;
 						});
 				}, TaskScheduler.FromCurrentSynchronizationContext());
@@ -777,8 +779,9 @@ namespace Syretro
 			_sliderReady = false;
 
 			// Completes the progress wait with false, so OnProgressDone takes the stopped path and
-			// restores the password box.
-			onProgressTcs.SetResult(false);
+			// restores the password box. A second click, or a final slide that already completed
+			// the wait, leaves it as it is.
+			onProgressTcs.TrySetResult(false);
 			FileServiceHelper.Current.StopCryptProcess();
 
 			StopButton.CreateAnimationList(this)
@@ -890,8 +893,8 @@ namespace Syretro
 				}
 				catch (Exception erreur)
 				{
-					new DMMessageBox(@"save error: ", Texts.Current.MainWindowTitle, MessageBoxButton.OK,
-						MessageBoxImage.Warning).ShowDialog();
+					new DMMessageBox(Texts.Current.Message_Copy_Save_Error, Texts.Current.MainWindowTitle, MessageBoxButton.OK,
+						MessageBoxImage.Warning){YesButtonText = Texts.Current.Button_OK}.ShowDialog();
 					Logger.Log(@"save error: " + erreur);
 				}
 			}
@@ -913,7 +916,9 @@ namespace Syretro
 				if (dmMsgbox.Result == MessageBoxResult.Yes)
 				{
 					SaveButton_OnClick(sender, e);
-					restored = true;
+					// A cancelled or failed save keeps the result and stops here.
+					if (!restored)
+						return;
 				}
 				else if (dmMsgbox.Result == MessageBoxResult.Cancel)
 					return;

@@ -195,8 +195,8 @@ namespace Syretro
 
         /// <summary>
         /// Cleared by ShowProcessResult when a result is shown without the save controls. While
-        /// false, closing or starting over first asks whether to save. Yes saves and goes on, No
-        /// goes on, and Cancel (also the default result) aborts.
+        /// false, closing or starting over first asks whether to save. Yes saves and goes on once
+        /// saved, No goes on, and Cancel (also the default result) aborts.
         /// </summary>
         private bool fileToPersistChanged = true;
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
@@ -215,7 +215,9 @@ namespace Syretro
                 if (save.Result == MessageBoxResult.Yes)
                 {
                     SaveButton_OnClick(sender, new RoutedEventArgs());
-                    fileToPersistChanged = true;
+                    // A cancelled or failed save keeps the result and stops here.
+                    if (!fileToPersistChanged)
+                        return;
                 }
                 else if (save.Result == MessageBoxResult.Cancel)
                     return;
@@ -322,7 +324,7 @@ namespace Syretro
                 // field stays as it is.
                 string hint = Syretro.Common.WCFClients.FileService.FileServiceHelper.Current.GetHint(DriveHelper.GetRealPath(FilesDisplayList[0]));
                 if (!string.IsNullOrEmpty(hint))
-                    DropZoneControl.Hint = string.Format(Texts.Current.DecryptView_Hint, Texts.Current.DecryptView_Hint, hint);
+                    DropZoneControl.Hint = string.Format("{0}{1}", Texts.Current.DecryptView_Hint, hint);
             }
             else
             {
@@ -557,7 +559,7 @@ namespace Syretro
                             ControlAnimationExtender.CreateAnimationList(DropZoneGrid, this)
                             .LinearMarginSlideTo(800, marginBottom: 400, holdEnd: FillBehavior.HoldEnd).Begin((object s, EventArgs ee) =>
                             {
-                                _cryptingCompletionSource.SetResult(true);
+                                _cryptingCompletionSource.TrySetResult(true);
                             });
                         ETA = e.ETA.TotalSeconds;
                     }));
@@ -583,7 +585,7 @@ namespace Syretro
                             ControlAnimationExtender.CreateAnimationList(DropZoneGrid, this)
                             .LinearMarginSlideTo(2500, marginBottom: 400, holdEnd: FillBehavior.HoldEnd).Begin((object s, EventArgs ee) =>
                             {
-                                _cryptingCompletionSource.SetResult(true);
+                                _cryptingCompletionSource.TrySetResult(true);
                                 noPermission = false;
                             });
                     }, TaskScheduler.FromCurrentSynchronizationContext());
@@ -860,7 +862,8 @@ namespace Syretro
                     }
                     catch (Exception ex)
                     {
-                        bool? dialogResult = new DMMessageBox(Texts.Current.Message_Error_Crypto_Log, "", MessageBoxButton.OK, MessageBoxImage.Hand).ShowDialog();
+                        bool? dialogResult = new DMMessageBox(Texts.Current.Message_Save_InternalError, "", MessageBoxButton.OK, MessageBoxImage.Hand)
+                                {YesButtonText = Texts.Current.Button_OK}.ShowDialog();
                         Logger.Log(Texts.Current.Message_Error_Crypto_Log + ex);
                     }
             }
@@ -888,7 +891,9 @@ namespace Syretro
                 if (save.Result == MessageBoxResult.Yes)
                 {
                     SaveButton_OnClick(sender, e);
-                    fileToPersistChanged = true;
+                    // A cancelled or failed save keeps the result and stops here.
+                    if (!fileToPersistChanged)
+                        return;
                 }
                 else if (save.Result == MessageBoxResult.Cancel)
                     return;
