@@ -59,8 +59,8 @@ namespace Syretro.Windows
         {
             InitializeComponent();
 
-            // The window icon is loaded only on XP or later. Only the parameterless constructor
-            // does this; the public constructor leaves the default icon.
+            // The window icon is loaded only on XP or later. The public constructor runs this one
+            // first.
             if (SystemInfo.OsVersion >= ReadableOSVersion.WindowsXP)
             {
                 // A missing or unreadable logo file is ignored, and the window keeps its default
@@ -85,8 +85,8 @@ namespace Syretro.Windows
         /// <param name="button">The button.</param>
         /// <param name="image">The image.</param>
         public DMMessageBox(string message, string caption, MessageBoxButton button, MessageBoxImage image)
+            : this()
         {
-            InitializeComponent();
             // The title and message are bound to these properties. Setting them after
             // InitializeComponent updates the window directly.
             Text = message;
@@ -179,7 +179,7 @@ namespace Syretro.Windows
         {
             switch (buttons)
             {
-                // Both OK and OKCancel show only the first button. Its label falls back to "OK"
+                // OK shows only the first button, OKCancel also Cancel. Its label falls back to "OK"
                 // through TargetNullValue when YesButtonText is null.
                 case MessageBoxButton.OK:
                 case MessageBoxButton.OKCancel:
@@ -188,7 +188,7 @@ namespace Syretro.Windows
                     // Hidden, not Collapsed, keeps each button's slot in the StackPanel. The
                     // visible buttons keep the same positions in every layout.
                     Button_No.Visibility = Visibility.Hidden;
-                    Button_Cancel.Visibility = Visibility.Hidden;
+                    Button_Cancel.Visibility = buttons == MessageBoxButton.OKCancel ? Visibility.Visible : Visibility.Hidden;
                     break;
 
                 case MessageBoxButton.YesNo:

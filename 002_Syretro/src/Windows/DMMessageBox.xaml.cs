@@ -33,10 +33,8 @@ namespace Syretro.Windows
         }
 
         public DMMessageBox(string message, string caption, MessageBoxButton button, MessageBoxImage image)
+            : this()
         {
-            // Инициализируем компоненты
-            InitializeComponent();
-
             // These are dependency properties, so the XAML can bind to them.
             Text = message;
             Caption = caption;
@@ -125,8 +123,8 @@ namespace Syretro.Windows
                 case MessageBoxButton.OKCancel:
                     YesButton.Visibility = Visibility.Visible;
                     bool focus1 = YesButton.Focus();
-                    NoButton.Visibility = Visibility.Visible;
-                    CancelButton.Visibility = Visibility.Collapsed;
+                    NoButton.Visibility = Visibility.Collapsed;
+                    CancelButton.Visibility = Visibility.Visible;
                     break;
 
                 case MessageBoxButton.YesNo:
