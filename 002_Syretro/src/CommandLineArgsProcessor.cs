@@ -156,8 +156,8 @@ namespace Syretro
                     // the list is unchanged.
                     if (win.FilesDisplayList.Count == 0)
                     {
-                        // If the label is absent, FindIndex gives -1, so index 0, the first
-                        // argument, is read as the list.
+                        // If the label is absent, FindIndex gives -1 and the arguments themselves
+                        // are the files; otherwise the argument after the label is read as the list.
                         int argsindex = arguments.FindIndex(a => a == Syretro.Localization.Texts.Current.Button_AddFiles);
                         String filesCollection = (arguments.Count > argsindex + 1) ? arguments[argsindex + 1] : String.Empty;
 
@@ -167,7 +167,7 @@ namespace Syretro
                             // "\"a.txt\",b.txt," gives a.txt and b.txt. The empty trailing entry
                             // is skipped below.
                             String[] filesArray = filesCollection.Split(',');
-                            List<String> files = filesArray.ToList().Select(f => f.Trim('"')).ToList();
+                            List<String> files = argsindex < 0 ? arguments : filesArray.ToList().Select(f => f.Trim('"')).ToList();
 
                             foreach (String file in files)
                             {
