@@ -226,7 +226,12 @@ namespace Syretro.Controls.FilesViewer
 								DrawingImage fixedImg = PresentationImageHelper.FixedSize(img, maxSize, maxSize);
 								DrawingBitmap fixedBmp = new DrawingBitmap(fixedImg);
 
-								bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(fixedBmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+								IntPtr hBitmap = fixedBmp.GetHbitmap();
+								bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+								NativeCodeHelper.DeleteObject(hBitmap);
+								fixedBmp.Dispose();
+								fixedImg.Dispose();
+								img.Dispose();
 							}
 							else
 							{
@@ -234,12 +239,16 @@ namespace Syretro.Controls.FilesViewer
 								{
 									DrawingBitmap thumbnail = WindowsThumbnailProvider.GetThumbnail(this[index], maxSize, maxSize, ThumbnailOptions.ThumbnailOnly);
 
-									bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(thumbnail.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+									IntPtr hBitmap = thumbnail.GetHbitmap();
+									bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+									NativeCodeHelper.DeleteObject(hBitmap);
+									thumbnail.Dispose();
 								}
 								else
 								{
 									DrawingIcon icon = IconHelper.GetIcon(this[index], Directory.Exists(this[index]), Common.Helpers.IconSize.Large, FolderType.Generic);
 									bitmapSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(maxSize, maxSize));
+									icon.Dispose();
 								}
 							}
 
@@ -264,6 +273,11 @@ namespace Syretro.Controls.FilesViewer
 						}
 						catch
 						{
+							if (_iconsForFile[i] != null)
+							{
+								_iconsForFile[i] = null;
+								RaisePropertyChanged("IconForFile" + (i + 1));
+							}
 						}
 					}
 				}

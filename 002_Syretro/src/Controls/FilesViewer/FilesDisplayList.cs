@@ -212,11 +212,18 @@ namespace Syretro.Controls.FilesViewer
                                         {// convert to bitmap source
                                             System.Drawing.Image img4 = img3;
                                             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(img4);
+                                            IntPtr hBitmap = bmp.GetHbitmap();
                                             newIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                                                  bmp.GetHbitmap(),
+                                                                                                  hBitmap,
                                                                                                   IntPtr.Zero,
                                                                                                   System.Windows.Int32Rect.Empty,
                                                                                                   System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                                            // The bitmap source holds its own copy: the GDI bitmap, the
+                                            // images and the file they were read from are let go.
+                                            NativeCodeHelper.DeleteObject(hBitmap);
+                                            bmp.Dispose();
+                                            img3.Dispose();
+                                            img.Dispose();
                                         }
                                         }
                                 }
@@ -230,11 +237,14 @@ namespace Syretro.Controls.FilesViewer
                                             height,
                                             ThumbnailOptions.BiggerSizeOk);
 
+                                    IntPtr hBitmap = singleIcon.GetHbitmap();
                                     newIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                                          singleIcon.GetHbitmap(),
+                                                                                          hBitmap,
                                                                                           IntPtr.Zero,
                                                                                           System.Windows.Int32Rect.Empty,
                                                                                           System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                                    NativeCodeHelper.DeleteObject(hBitmap);
+                                    singleIcon.Dispose();
                                 }
                                 else
                                 {
@@ -246,6 +256,7 @@ namespace Syretro.Controls.FilesViewer
                                     // https://docs.microsoft.com/en-us/dotnet/api/system.windows.interop.imaging.createbitmapsourcefromhicon
                                     newIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(fileIcon.Handle, System.Windows.Int32Rect.Empty,
                                         System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(thumpSize, thumpSize));
+                                    fileIcon.Dispose();
                                 }
                                 //Part 1.5: if png: use png decoder.
                                 if (Path.HasExtension(this[nextFileIndex]))
@@ -264,8 +275,8 @@ namespace Syretro.Controls.FilesViewer
                                 //Freeze content for background use
                                 if (newIcon.CanFreeze) newIcon.Freeze();
                             // Reached only after a cache miss, so Add never meets an existing key.
-                            // If any step above throws, nothing is cached and the slot keeps its
-                            // old image, so a later refresh tries the file again.
+                            // If any step above throws, nothing is cached and the slot is emptied,
+                            // so a later refresh tries the file again.
                             bitmapsCache.Add(this[nextFileIndex], newIcon);
                             iconsForFiles[i] = newIcon;
                             RaisePropertyChanged("IconForFile" + (i + 1));
@@ -273,6 +284,12 @@ namespace Syretro.Controls.FilesViewer
 
                         catch (Exception)
                         {
+                            // The slot must not go on showing the previous file's image.
+                            if (iconsForFiles[i] != null)
+                            {
+                                iconsForFiles[i] = null;
+                                RaisePropertyChanged("IconForFile" + (i + 1));
+                            }
                         }
                     }
                 }
@@ -307,8 +324,9 @@ namespace Syretro.Controls.FilesViewer
         int currentIndex = 0;
         public void IncreaseFirstFileIndex()
         {
-            // Advances the first slot by one and wraps. With Count 3, index 2 becomes 0.
-            currentIndex = GetCycleIndex(currentIndex + 1);
+            // Advances the first slot by one and wraps. With Count 3, index 2 becomes 0. An empty
+            // list keeps 0, so files added later start from the first one.
+            currentIndex = Math.Max(0, GetCycleIndex(currentIndex + 1));
             refreshIcons(currentIndex);
         }
         #endregion

@@ -9,5 +9,11 @@ namespace Syretro.Common.Helpers
         /// </summary>
         [DllImport("kernel32.dll")]
         public static extern uint WTSGetActiveConsoleSessionId();
+
+        /// <summary>
+        /// Frees a GDI object, such as the HBITMAP that Bitmap.GetHbitmap hands to its caller.
+        /// </summary>
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(System.IntPtr handle);
     }
 }
