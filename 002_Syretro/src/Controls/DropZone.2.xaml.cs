@@ -272,7 +272,7 @@ namespace Syretro.Controls
             _dropEffectDisabled = false;
 
             DropArea.Visibility = Visibility.Visible;
-            DropEffect.Visibility = Visibility.Hidden;
+            DropEffect.Visibility = Visibility.Visible;
 
             if (_isCrypted)
             {
@@ -293,7 +293,7 @@ namespace Syretro.Controls
                     // view was entered.
                     Root.Background = (Brush)new BrushConverter().ConvertFromString("#2DA7FF");
                     InputPassBox.Opacity = 0.0;
-                    InputPassBox.Visibility = Visibility.Visible;
+                    InputPassBox.Visibility = Visibility.Hidden;
 
                     // Resizes from 200 to 215 square first, then runs the eased margin and size
                     // animation to the drop area geometry (margin 215, size 200 by 215), the same

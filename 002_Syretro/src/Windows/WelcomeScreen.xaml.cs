@@ -67,17 +67,16 @@ namespace Syretro.Windows
                                                         // Resource names use dots for both folders and the
                                                         // extension, so every dot but the last becomes a
                                                         // folder separator, e.g. "A.Changelog.css.site.css"
-                                                        // becomes "A\css\site.css" and is then turned back
-                                                        // to "A.Changelog.css\site.css".
+                                                        // becomes "A\css\site.css" and then
+                                                        // "A.Changelog\css\site.css".
                                                         string[] pathSplit = r.Split('.');
                                                         string finalPath =
                                                             String.Join("\\",
-                                                                        pathSplit.Take(pathSplit.Length - 2)) +
-                                                            '.' + pathSplit[pathSplit.Length - 2];
-                                                        // Swapping every backslash back keeps the assembly
-                                                        // prefix as one folder named after the resource
-                                                        // prefix.
-                                                        if (replace) finalPath = finalPath.Replace("\\", ".Changelog.");
+                                                                        pathSplit.Take(pathSplit.Length - 1)) +
+                                                            '.' + pathSplit[pathSplit.Length - 1];
+                                                        // The assembly prefix stays one folder named after the
+                                                        // resource prefix, with the changelog's folders below it.
+                                                        if (replace) finalPath = finalPath.Insert(finalPath.IndexOf('\\'), ".Changelog");
                                                         return new { s = i, normalPath = finalPath };
                                                     });
 
@@ -115,6 +114,7 @@ namespace Syretro.Windows
                 }
 
                 CopyFile(s, path);
+                s.Close();
 
                 // Any path containing "index.html" overwrites this, so with several matches the
                 // last one extracted is returned; with none the result is an empty string.
