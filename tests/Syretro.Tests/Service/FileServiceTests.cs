@@ -125,6 +125,36 @@ namespace Syretro.Tests.Service
         }
 
         [Fact]
+        public void ItemsSizeOfSeveralFoldersCountsEachTreeOnceAndANewRequestEndsTheLastOnesScans()
+        {
+            var big = Path.Combine(_input, "big");
+            for (var i = 0; i < 500; i++)
+            {
+                Directory.CreateDirectory(Path.Combine(big, i.ToString()));
+                File.WriteAllText(Path.Combine(big, i.ToString(), "f"), "1");
+            }
+            var folder = Path.Combine(_input, "folder");
+
+            _service.GetItemsSize(new List<string> { big, folder });
+            Assert.Equal(504, SettledSize());
+
+            _service.GetItemsSize(new List<string> { big, folder });
+            _service.GetItemsSize(new List<string> { folder });
+            Assert.Equal(4, SettledSize());
+        }
+
+        private long SettledSize()
+        {
+            long size;
+            do
+            {
+                size = _client.Size;
+                Thread.Sleep(500);
+            } while (_client.Size != size);
+            return size;
+        }
+
+        [Fact]
         public void EtaIsTheTimeLeftAtTheAverageSpeedSinceTheFirstReport()
         {
             var report = typeof(FileService).GetMethod("fileManager_ProgressChanged", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -17,7 +17,6 @@ namespace Syretro.Service.WCFServices.FileService {
 		private double _lastPercentage;
 		private CryptWorker _fileManager;
 		private long _calculatedSize = 0;
-		private Task _calculationSizeTask;
 		private CancellationTokenSource _cancellationTokenSource;
 		private DateTime _startTime = DateTime.MinValue;
 
@@ -92,9 +91,12 @@ namespace Syretro.Service.WCFServices.FileService {
 		}
 
 		public void GetItemsSize(List<string> entriesList) {
-			_calculatedSize = 0;
+			lock(this) {
+				_calculatedSize = 0;
 
-			CancelCalculation();
+				CancelCalculation();
+				_cancellationTokenSource = new CancellationTokenSource();
+			}
 
 			if (entriesList.Count == 0) {
 				_calculatedSize = 0;
@@ -117,13 +119,18 @@ namespace Syretro.Service.WCFServices.FileService {
 		}
 
 		public bool IsFileCrypted(string file) {
-			ResetFileManager();
+			//Queries keep the worker of a running job, so that its stop still reaches it
+			if (_fileManager == null) {
+				ResetFileManager();
+			}
 
 			return _fileManager.IsFileCrypted(file);
 		}
 
 		public string GetHint(string file) {
-			ResetFileManager();
+			if (_fileManager == null) {
+				ResetFileManager();
+			}
 
 			return _fileManager.GetHint(file);
 		}
@@ -221,14 +228,14 @@ namespace Syretro.Service.WCFServices.FileService {
 		}
 
 		private void ScanDirectory(string directory) {
-			//Prepare the task to be run
-			_cancellationTokenSource = new CancellationTokenSource();
+			//Prepare the task to be run; every scan of one request shares the request's token
+			var cancellationToken = _cancellationTokenSource.Token;
 
 			TaskFactory taskFactory = new TaskFactory();
 
-			_calculationSizeTask = taskFactory.StartNew(() => RunProcedure(directory), _cancellationTokenSource.Token);
+			Task calculationSizeTask = taskFactory.StartNew(() => RunProcedure(directory, cancellationToken), cancellationToken);
 
-			Task doTask = taskFactory.StartNew(WaitForCalculation);
+			Task doTask = taskFactory.StartNew(() => WaitForCalculation(calculationSizeTask));
 		}
 
 		private void CancelCalculation() {
@@ -236,6 +243,7 @@ namespace Syretro.Service.WCFServices.FileService {
 			if (_cancellationTokenSource != null) {
 				try {
 					_cancellationTokenSource.Cancel();
+					_cancellationTokenSource.Dispose();
 				}
 				catch {
 					//We don´t check for exceptions because this is not a critical operation
@@ -243,15 +251,15 @@ namespace Syretro.Service.WCFServices.FileService {
 			}
 		}
 
-		private void RunProcedure(string directory) {
+		private void RunProcedure(string directory, CancellationToken cancellationToken) {
 			//It runs until no more directories are detected
 			Queue<string> filesQueue = new Queue<string>();
 			filesQueue.Enqueue(directory);
 
 			while (filesQueue.Count > 0) {
-				_cancellationTokenSource.Token.ThrowIfCancellationRequested();
+				cancellationToken.ThrowIfCancellationRequested();
 
-				if (_cancellationTokenSource.IsCancellationRequested) {
+				if (cancellationToken.IsCancellationRequested) {
 					return;
 				}
 
@@ -280,15 +288,24 @@ namespace Syretro.Service.WCFServices.FileService {
 				}
 
 				if (files != null) {
-					files.ToList().ForEach(Calculate);
+					//A cancelled scan adds nothing more: the next request resets the total under the same lock
+					lock(this) {
+						if (cancellationToken.IsCancellationRequested) {
+							return;
+						}
 
-					DoCalculatedSizeChanged(_calculatedSize);
+						files.ToList().ForEach(Calculate);
+
+						DoCalculatedSizeChanged(_calculatedSize);
+					}
 				}
 			}
 		}
 
 		public IconPreview GetPreview(string file, string pass) {
-			ResetFileManager();
+			if (_fileManager == null) {
+				ResetFileManager();
+			}
 
 			return _fileManager.GetPreview(file, pass);
 		}
@@ -341,20 +358,22 @@ namespace Syretro.Service.WCFServices.FileService {
 			DoSpecialEvent(e.Parameter);
 		}
 
-		private void WaitForCalculation() {
+		private void WaitForCalculation(Task calculationSizeTask) {
 			try {
-				_calculationSizeTask.Wait();
+				calculationSizeTask.Wait();
 			}
 			catch (Exception exception) {
 				Logger.Log(string.Format("FileService: There was an exception: {0}", exception));
 			}
-			finally {
-				_cancellationTokenSource.Dispose();
-			}
 		}
 
 		private void Calculate(string s) {
-			CalculatedSize += new FileInfo(s).Length;
+			try {
+				CalculatedSize += new FileInfo(s).Length;
+			}
+			catch (Exception exception) {
+				Console.Error.WriteLine(exception);
+			}
 		}
 	}
 }
