@@ -62,7 +62,7 @@ namespace Syretro.Tests.Service
         public void TestInstanceSeesTheRunningServiceAndKillInstanceEndsIt()
         {
             var serviceDirectory = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                "../../../../../005_Syretro/bin/Debug/net48"));
+                "../../../../../Syretro.Service/bin/Debug/net48"));
             var program = new Program();
             var testInstance = new List<string> { "--test-instance" };
             Assert.Equal(0, program.RunInInteractiveMode(testInstance));
