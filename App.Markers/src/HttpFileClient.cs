@@ -61,11 +61,9 @@ namespace App.Markers
                 }
                 catch
                 {
-                    string host = StringResources.SecureConnectivityHost;
-
                     try
                     {
-                        System.Net.Sockets.TcpClient tcpClient = new System.Net.Sockets.TcpClient(host, 443);
+                        System.Net.Sockets.TcpClient tcpClient = new System.Net.Sockets.TcpClient(StringResources.SecureConnectivityHost, 443);
                         tcpClient.Close();
                         return true;
                     }

@@ -42,9 +42,9 @@ namespace App.Markers {
 					MonitorGate.Invoke(obj = syncRoot, ref lockTaken);
 					signaled = value;
 					if (signaled) {
-						bool result = ReportMarker.Call(signalEvent);
+						ReportMarker.Call(signalEvent);
 					} else {
-						bool result = ClipMarker.Call(signalEvent);
+						ClipMarker.Call(signalEvent);
 					}
 				} finally {
 					if (lockTaken) {

@@ -87,7 +87,7 @@ namespace App.Markers {
 				{
 
 					finished = IntValues.Get(704) != 0;
-					bool result = ClipMarker.Call(finishedEvent);
+					ClipMarker.Call(finishedEvent);
 					// Handlers run on a separate thread, so a handler that takes this gate's lock
 					// cannot deadlock against the Finish call that is still holding it.
 					RaiseChangedAsync();
@@ -183,8 +183,7 @@ namespace App.Markers {
 		private void RaiseChangedAsync() {
 			Thread thread = StaticHolder93.Invoke(new ThreadStart(OnChanged)); //produce event on different thread
 			StaticHolder90.Call(thread, IntValues.Get(720) != 0); 
-			Thread t = thread;
-			ViewMarker.Call(t);
+			ViewMarker.Call(thread);
 		}
 	}
 }
