@@ -127,14 +127,14 @@ namespace App.Markers {
 			try
 			{
 				MonitorGate.Invoke(obj = syncRoot, ref lockTaken);
-				WaitGate obj2 = new WaitGate();
+				WaitGate child = new WaitGate();
 				// The child shares this gate's lock object, so closing the parent and walking its
 				// children all happen under one lock.
-				obj2.syncRoot = syncRoot;
+				child.syncRoot = syncRoot;
 				// A child created after Close starts out closed as well.
-				obj2.closed = closed;
-				ListAdder.Call(children, obj2);
-				result = obj2;
+				child.closed = closed;
+				ListAdder.Call(children, child);
+				result = child;
 			}
 			finally
 			{
