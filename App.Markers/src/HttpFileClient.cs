@@ -196,9 +196,9 @@ namespace App.Markers
             }
         }
 
-        public void Restore()
+        public void Cancel()
         {
-            // Restore sets the cancelled flag and also releases the pause gate, so a copy loop
+            // Cancel sets the cancelled flag and also releases the pause gate, so a copy loop
             // waiting on the pause can wake up and see the cancellation.
             this.cancelled = true;
             this.pauseGate.IsSignaled = false;
@@ -228,7 +228,7 @@ namespace App.Markers
 
         private HttpWebRequest CreateRequest(string address)
         {
-            // Each transfer starts uncancelled, so a Restore of an earlier one does not stop it.
+            // Each transfer starts uncancelled, so a Cancel of an earlier one does not stop it.
             this.cancelled = false;
 
             // This global setting applies to the whole process, not only this request, so a POST
@@ -375,7 +375,7 @@ namespace App.Markers
 
                     this.OnProgressChanged(total, contentLength);
 
-                    // Cancellation is checked before each Read, so after Restore sets cancelled no
+                    // Cancellation is checked before each Read, so after Cancel sets cancelled no
                     // further read starts; a chunk already read is dropped by the check below.
                     while ((this.cancelled == false) && (read = stream.Read(buffer, 0, buffer.Length)) > 0)
                     {
