@@ -395,12 +395,12 @@ namespace App.Markers
                     }
 
                     // On cancellation the target is closed here, even when the caller supplied it,
-                    // and Finished is raised instead of reaching the end normally.
+                    // and DownloadCanceled is raised instead of reaching the end normally.
                     if (this.cancelled == true)
                     {
                         target.Close();
 
-                        this.OnFinished();
+                        this.OnDownloadCanceled();
                     }
                 }
                 finally
@@ -836,11 +836,11 @@ namespace App.Markers
         /// <summary>
         /// Raised only when a copy ends by cancellation.
         /// </summary>
-        public event EventHandler<DownloadCanceledArgs> Finished;
+        public event EventHandler<DownloadCanceledArgs> DownloadCanceled;
 
-        private void OnFinished()
+        private void OnDownloadCanceled()
         {
-            EventHandler<DownloadCanceledArgs> handler = this.Finished;
+            EventHandler<DownloadCanceledArgs> handler = this.DownloadCanceled;
 
             if (handler != null)
                 handler(this, new DownloadCanceledArgs());
