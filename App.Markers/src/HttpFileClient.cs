@@ -13,13 +13,13 @@ namespace App.Markers
     {
         #region Private Fields
 
-        private static string defaultProxy = "";
+        private static string defaultUserAgent = "";
 
         private string baseAddress = null;
         private bool cancelled = false;
         private bool stopped = false;
 
-        private string userAgent = defaultProxy;
+        private string userAgent = defaultUserAgent;
 
         private string contentType = StringResources.DefaultContentType;
 
@@ -75,15 +75,15 @@ namespace App.Markers
             }
         }
 
-        public static string DefaultProxy
+        public static string DefaultUserAgent
         {
             get
             {
-                return defaultProxy;
+                return defaultUserAgent;
             }
             set
             {
-                defaultProxy = value;
+                defaultUserAgent = value;
             }
         }
 
