@@ -1,7 +1,7 @@
 using System;
 namespace App.Markers
 {
-	internal sealed class SecondEventHandlerCasts
+	internal sealed class DownloadCanceledArgsHandlerCasts
 	{
 		/// <summary>
 		/// Hard cast to the DownloadCanceledArgs handler; other delegates throw.

@@ -1,7 +1,7 @@
 using System;
 namespace App.Markers
 {
-	internal sealed class ObjectEventHandlerCasts
+	internal sealed class DownloadCompletedArgsHandlerCasts
 	{
 		/// <summary>
 		/// Hard cast to the DownloadCompletedArgs handler; other delegates throw.

@@ -1,7 +1,7 @@
 using System;
 namespace App.Markers
 {
-	internal sealed class GenericEventHandlerCasts
+	internal sealed class DownloadProgressArgsHandlerCasts
 	{
 		/// <summary>
 		/// Hard cast to the DownloadProgressArgs handler; other delegates throw.
