@@ -16,94 +16,94 @@ namespace Syretro.Machine {
         /// returned code itself.
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetDisplayInfo(IntPtr source, IntPtr target, ref int result);
+        int Add(IntPtr image, IntPtr mask, ref int index);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetItemAt(int index, IntPtr handle, ref int result);
+        int ReplaceIcon(int index, IntPtr icon, ref int result);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetSize(int size, int kind);
+        int SetOverlayImage(int image, int overlay);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Attach(int index, IntPtr source, IntPtr target);
+        int Replace(int index, IntPtr image, IntPtr mask);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int ReadBuffer(IntPtr source, int length, ref int result);
+        int AddMasked(IntPtr image, int maskColor, ref int index);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int QueryDetails(ref NativeDrawParams parameters);
+        int Draw(ref NativeDrawParams parameters);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Reset(int index);
+        int Remove(int index);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int CreateHandle(int index, int flags, ref IntPtr handle);
+        int GetIcon(int index, int flags, ref IntPtr icon);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetInfo(int index, ref NativeItemInfo info);
+        int GetImageInfo(int index, ref NativeItemInfo info);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Draw(int destinationIndex, INativeImageList source, int sourceIndex, int flags);
+        int Copy(int destinationIndex, INativeImageList source, int sourceIndex, int flags);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int CreateImageCopy(int firstIndex, INativeImageList other, int secondIndex, int x, int y, ref System.Guid riid, ref IntPtr result);
+        int Merge(int firstIndex, INativeImageList other, int secondIndex, int dx, int dy, ref System.Guid riid, ref IntPtr result);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int FindByGuid(ref System.Guid riid, ref IntPtr result);
+        int Clone(ref System.Guid riid, ref IntPtr result);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetColorMatrix(int index, ref NativeColor color);
+        int GetImageRect(int index, ref NativeColor color);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetOffset(ref int width, ref int height);
+        int GetIconSize(ref int width, ref int height);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetOffset(int width, int height);
+        int SetIconSize(int width, int height);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetCount(ref int result);
+        int GetImageCount(ref int result);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Remove(int count);
+        int SetImageCount(int count);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetValue(int key, ref int value);
+        int SetBkColor(int color, ref int previousColor);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetSelection(ref int value);
+        int GetBkColor(ref int color);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Configure(int index, int dx, int dy);
+        int BeginDrag(int index, int dx, int dy);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Initialize();
+        int EndDrag();
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Insert(IntPtr window, int x, int y);
+        int DragEnter(IntPtr window, int x, int y);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Delete(IntPtr window);
+        int DragLeave(IntPtr window);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Resize(int x, int y);
+        int DragMove(int x, int y);
         
         /// <summary>
         /// Passed by ref, so the native side may replace the interface reference the caller holds.
         /// </summary>
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int Merge(ref INativeImageList other, int index, int dx, int dy);
+        int SetDragCursorImage(ref INativeImageList other, int index, int dx, int dy);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int SetMode(int mode);
+        int DragShowNolock(int show);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int MeasureText(ref NativePointF first, ref NativePointF second, ref System.Guid riid, ref IntPtr result);
+        int GetDragImage(ref NativePointF point, ref NativePointF hotspot, ref System.Guid riid, ref IntPtr result);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetState(int index, ref int state);
+        int GetItemFlags(int index, ref int flags);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetLevel(int kind, ref int level);
+        int GetOverlayImage(int overlay, ref int index);
     }
     
     /// <summary>

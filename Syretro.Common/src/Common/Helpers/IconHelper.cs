@@ -50,9 +50,8 @@ namespace Syretro.Common.Helpers
 
             try
             {
-                // The list's GetIcon slot.
                 var iconHandle = IntPtr.Zero;
-                Marshal.ThrowExceptionForHR(imageList.CreateHandle(info.iIcon, (int)ImageListDrawItemConstants.ILD_TRANSPARENT, ref iconHandle));
+                Marshal.ThrowExceptionForHR(imageList.GetIcon(info.iIcon, (int)ImageListDrawItemConstants.ILD_TRANSPARENT, ref iconHandle));
 
                 var icon = (Icon)Icon.FromHandle(iconHandle).Clone();
                 DestroyIcon(iconHandle);
