@@ -112,7 +112,7 @@ namespace Syretro.Machine {
     /// </summary>
     internal struct NativeDrawParams {
         
-        public int Flags;
+        public int Size;
         
         public IntPtr Handle;
         
@@ -128,23 +128,23 @@ namespace Syretro.Machine {
         
         public int Height;
         
-        public int Stride;
+        public int BitmapX;
         
-        public int Pitch;
+        public int BitmapY;
         
-        public int Depth;
+        public int BackgroundColor;
         
-        public int Layers;
-
-        public int Bits;
-        
-        public int Mask;
-
-        public int Origin;
+        public int ForegroundColor;
 
         public int Style;
+        
+        public int RasterOperation;
 
-        public int Rotation;
+        public int State;
+
+        public int Frame;
+
+        public int EffectColor;
     }
     
     /// <summary>
@@ -152,11 +152,11 @@ namespace Syretro.Machine {
     /// nested color struct at the end.
     /// </summary>
     internal struct NativeItemInfo {
-        public IntPtr Source;
-        public IntPtr Target;
-        public int Cx;
-        public int Cy;
-        public NativeColor Transform;
+        public IntPtr Image;
+        public IntPtr Mask;
+        public int Unused1;
+        public int Unused2;
+        public NativeColor ImageRect;
     }
     
     /// <summary>
