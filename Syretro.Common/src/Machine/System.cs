@@ -52,7 +52,7 @@ namespace Syretro.Machine {
         int Clone(ref System.Guid riid, ref IntPtr result);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        int GetImageRect(int index, ref NativeColor color);
+        int GetImageRect(int index, ref NativeRect rect);
         
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int GetIconSize(ref int width, ref int height);
@@ -149,28 +149,28 @@ namespace Syretro.Machine {
     
     /// <summary>
     /// Passed by ref to native code, so the field order fixes the native layout, including the
-    /// nested color struct at the end.
+    /// nested rectangle struct at the end.
     /// </summary>
     internal struct NativeItemInfo {
         public IntPtr Image;
         public IntPtr Mask;
         public int Unused1;
         public int Unused2;
-        public NativeColor ImageRect;
+        public NativeRect ImageRect;
     }
     
     /// <summary>
     /// Four consecutive floats; the order must match what the native side reads.
     /// </summary>
-    internal struct NativeColor {
+    internal struct NativeRect {
         
-        public float Red;
+        public float Left;
         
-        public float Green;
+        public float Top;
         
-        public float Blue;
+        public float Right;
         
-        public float Alpha;
+        public float Bottom;
     }
     
     /// <summary>
