@@ -9,7 +9,7 @@ namespace Syretro.Common.Helpers
     using System.IO;
     public class FileHelper
     {
-        public static void GrantFileAcess(string filePath)
+        public static void GrantFileAccess(string filePath)
         {
             try {
                 FileInfo fileInfo = new FileInfo(filePath);
