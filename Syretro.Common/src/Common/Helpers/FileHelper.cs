@@ -13,13 +13,13 @@ namespace Syretro.Common.Helpers
         {
             try {
                 FileInfo fileInfo = new FileInfo(filePath);
-                FileSecurity sec = fileInfo.GetAccessControl();
-                sec.AddAccessRule(new FileSystemAccessRule(
+                FileSecurity security = fileInfo.GetAccessControl();
+                security.AddAccessRule(new FileSystemAccessRule(
                     new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
                      FileSystemRights.Modify, InheritanceFlags.None,
                      PropagationFlags.NoPropagateInherit, AccessControlType.Allow));
 
-                fileInfo.SetAccessControl(sec);
+                fileInfo.SetAccessControl(security);
             }
             catch (Exception) {
                 Trace.TraceWarning(StringResources.ReadString(1097));
