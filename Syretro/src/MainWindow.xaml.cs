@@ -68,7 +68,7 @@ namespace Syretro
 		private TaskCompletionSource<bool> onDropTcs = new TaskCompletionSource<bool>(false);
 		private TaskCompletionSource<bool> onProgressTcs = new TaskCompletionSource<bool>(false);
 		private bool _isStopped;
-		private string passboxPassword = string.Empty;
+		private string outputPath = string.Empty;
 		private Storyboard rollingAnim;
 		private DispatcherTimer _frameTimer;
 		private bool _particlesStopped;
@@ -168,7 +168,7 @@ namespace Syretro
 			// close, No discards the result.
 			if (!restored)
 			{
-				var msg = string.Format(Texts.Current.RestoreMessage, Path.GetFileName(passboxPassword));
+				var msg = string.Format(Texts.Current.RestoreMessage, Path.GetFileName(outputPath));
 				var dmMsgbox = new DMMessageBox(msg, Texts.Current.MainWindowTitle, MessageBoxButton.YesNoCancel,
 					MessageBoxImage.Exclamation);
 				dmMsgbox.Result = MessageBoxResult.No;
@@ -443,11 +443,11 @@ namespace Syretro
 
 		/// <summary>
 		/// The event parameter is the path of the produced result. SaveButton_OnClick, the restore
-		/// prompt and the temp cleanup all read it later through passboxPassword.
+		/// prompt and the temp cleanup all read it later through outputPath.
 		/// </summary>
 		private void ProcessStarted(object sender, Common.Helpers.EventArgs<string> e)
 		{
-			passboxPassword = e.Parameter;
+			outputPath = e.Parameter;
 
 			// These per-run flags must be reset before the progress view appears, because
 			// ProgressChanged and ShowCompleteView read them.
@@ -802,15 +802,15 @@ namespace Syretro
 		{
 			// A file result goes through a save dialog. A folder result is copied under a chosen
 			// folder with its own name.
-			if (File.Exists(passboxPassword))
+			if (File.Exists(outputPath))
 			{
 				var sfd = new System.Windows.Forms.SaveFileDialog();
 				sfd.CheckPathExists = true;
 				sfd.OverwritePrompt = true;
 				sfd.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-				sfd.FileName = Path.GetFileName(passboxPassword);
+				sfd.FileName = Path.GetFileName(outputPath);
 				// The ".aes" part is stripped so the proposed extension is the plain one.
-				sfd.DefaultExt = Path.GetExtension(passboxPassword).Replace(".aes", "");
+				sfd.DefaultExt = Path.GetExtension(outputPath).Replace(".aes", "");
 				if (sfd.ShowDialog() != System.Windows.Forms.DialogResult.OK)
 					return;
 
@@ -842,7 +842,7 @@ namespace Syretro
 
 				try
 				{
-					Microsoft.VisualBasic.FileIO.FileSystem.CopyFile(passboxPassword, sfd.FileName,
+					Microsoft.VisualBasic.FileIO.FileSystem.CopyFile(outputPath, sfd.FileName,
 						Microsoft.VisualBasic.FileIO.UIOption.AllDialogs,
 						Microsoft.VisualBasic.FileIO.UICancelOption.DoNothing);
 
@@ -874,8 +874,8 @@ namespace Syretro
 					return;
 				try
 				{
-					var resultPath = Path.Combine(fbd.SelectedPath, Path.GetFileName(passboxPassword));
-					Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(passboxPassword, resultPath,
+					var resultPath = Path.Combine(fbd.SelectedPath, Path.GetFileName(outputPath));
+					Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(outputPath, resultPath,
 						Microsoft.VisualBasic.FileIO.UIOption.AllDialogs,
 						Microsoft.VisualBasic.FileIO.UICancelOption.DoNothing);
 
@@ -979,7 +979,7 @@ namespace Syretro
 			CryptButtonsPanel.Visibility = Visibility.Visible;
 
 			// Deletes the temp folder that held the produced result.
-			CleanDateFromTempDir(Path.GetDirectoryName(passboxPassword));
+			CleanDateFromTempDir(Path.GetDirectoryName(outputPath));
 		}
 
 		private void CompleteGiveaway_OnClick(object sender, RoutedEventArgs e)
