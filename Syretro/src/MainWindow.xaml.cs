@@ -110,7 +110,7 @@ namespace Syretro
 			var updatesFramework = new UpdatesFramework();
 			updatesFramework.AutoCheckUpdate(Application.Current.Dispatcher, rss =>
 			{
-				var result = new TormeBexWindow(rss)
+				new TormeBexWindow(rss)
 				{
 					BigIconSource = new BitmapImage(new Uri("pack://application:,,,/Resources/fenrolia_updates_neutral_32.png"))
 				}.ShowDialog();
@@ -175,7 +175,7 @@ namespace Syretro
 				dmMsgbox.YesButtonText = Texts.Current.Button_Restore;
 				dmMsgbox.NoButtonText = Texts.Current.Button_Leave;
 				dmMsgbox.CancelButtonText = Texts.Current.Button_Cancel;
-				var res = dmMsgbox.ShowDialog();
+				dmMsgbox.ShowDialog();
 
 				if (dmMsgbox.Result == MessageBoxResult.Yes)
 				{
@@ -199,7 +199,7 @@ namespace Syretro
 				dmMsgbox.Result = MessageBoxResult.No;
 				dmMsgbox.YesButtonText = "Выйти";
 				dmMsgbox.NoButtonText = Texts.Current.Button_Cancel;
-				var res = dmMsgbox.ShowDialog();
+				dmMsgbox.ShowDialog();
 
 				if (dmMsgbox.Result == MessageBoxResult.No)
 					return;
@@ -541,7 +541,7 @@ namespace Syretro
 			{
 				_finalStepScheduled = true;
 
-				var continuation = onDropTcs.Task.ContinueWith(t =>
+				onDropTcs.Task.ContinueWith(t =>
 				{
 					// The drop source is replaced so the next process or continuation waits on a
 					// fresh, uncompleted task.
@@ -566,7 +566,7 @@ namespace Syretro
 			// attached before the onProgressTcs continuation below.
 			Application.Current.Dispatcher.Invoke(new Action(ScheduleEmptyResultFinish));
 
-			var continuation = onProgressTcs.Task.ContinueWith(t => OnProgressDone(e.Parameter),
+			onProgressTcs.Task.ContinueWith(t => OnProgressDone(e.Parameter),
 				TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
@@ -577,7 +577,7 @@ namespace Syretro
 			// and then completes onProgressTcs.
 			if (FilesDisplayList.Size == 0 || InvalidateFileWrite)
 			{
-				var continuation = onDropTcs.Task.ContinueWith(t =>
+				onDropTcs.Task.ContinueWith(t =>
 				{
 					onDropTcs = new TaskCompletionSource<bool>();
 
@@ -911,7 +911,7 @@ namespace Syretro
 				dmMsgbox.YesButtonText = Texts.Current.Button_Restore;
 				dmMsgbox.NoButtonText = Texts.Current.Button_Leave;
 				dmMsgbox.CancelButtonText = Texts.Current.Button_Cancel;
-				var res = dmMsgbox.ShowDialog();
+				dmMsgbox.ShowDialog();
 
 				if (dmMsgbox.Result == MessageBoxResult.Yes)
 				{
@@ -996,7 +996,7 @@ namespace Syretro
 			var url = string.Format(openAddress, Settings.Version,
 				SystemInfo.OsVersion, Settings.Current.Localization, tr());
 
-			var process = Process.Start(url);
+			Process.Start(url);
 
 			StartOverButton_OnClick(sender, e);
 		}
@@ -1023,7 +1023,7 @@ namespace Syretro
 				{
 					var dmMsgbox = new DMMessageBox(Texts.Current.Message_AddFile_Warning, Texts.Current.MainWindowTitle,
 						MessageBoxButton.OK, MessageBoxImage.Warning){YesButtonText = Texts.Current.Button_OK, Owner = MainWindow1};
-					var s = dmMsgbox.ShowDialog();
+					dmMsgbox.ShowDialog();
 				}
 			}
 		}
@@ -1136,7 +1136,7 @@ namespace Syretro
 				dmMsgbox.Result = MessageBoxResult.No;
 				dmMsgbox.NoButtonText = Texts.Current.Message_Button_CancelEncryption;
 				dmMsgbox.YesButtonText = Texts.Current.Message_Button_ContinueEncryption;
-				var res = dmMsgbox.ShowDialog();
+				dmMsgbox.ShowDialog();
 
 				if (dmMsgbox.Result == MessageBoxResult.No)
 					return false;
@@ -1201,7 +1201,7 @@ namespace Syretro
 		private void OpenFolderButton_OnClick(object sender, RoutedEventArgs e)
 		{
 			// Opens CompletePath through the shell, so a folder opens in Explorer.
-			var process = Process.Start(new ProcessStartInfo
+			Process.Start(new ProcessStartInfo
 			{
 				FileName = CompletePath,
 				UseShellExecute = true,

@@ -69,8 +69,7 @@ namespace Syretro
         {
           // The URI comes from the process ID as text, so each running process gets its own
           // endpoint.
-          var uri = WCFUri.GetSingleInstanceServiceUri(processId.ToString());
-          return uri;
+          return WCFUri.GetSingleInstanceServiceUri(processId.ToString());
         }
 
         public override bool OnUnhandledException(Exception ex)

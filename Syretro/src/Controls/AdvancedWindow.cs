@@ -74,7 +74,7 @@ namespace Syretro.Controls
             // Setting Topmost briefly forces the window to the front; the original value is then
             // restored.
             this.Topmost = true;
-            bool success = base.Activate();
+            base.Activate();
             this.Topmost = topmost;
         }
     }

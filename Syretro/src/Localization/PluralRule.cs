@@ -156,8 +156,7 @@ namespace Syretro.Localization
                             if (pi.Name.Contains(string.Format("{0}", form)))
                             {
                                 string text = pi.GetValue(Texts.Current, null).ToString();
-                                string innerText = string.Format(text, itemsCount);
-                                return innerText;
+                                return string.Format(text, itemsCount);
                             }
                         }
                     }

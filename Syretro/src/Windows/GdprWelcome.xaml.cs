@@ -111,7 +111,7 @@ namespace Syretro.Windows
 			{
 				// Starting a URL goes through the shell, which opens the registered default
 				// browser. If there is none it throws, and Internet Explorer is tried instead.
-				var defaultBrowser = Process.Start(url);
+				Process.Start(url);
 
 				return true;
 			}
@@ -121,7 +121,7 @@ namespace Syretro.Windows
 				{
 					var startInfo = new ProcessStartInfo($@"{Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)}\Internet Explorer\iexplore.exe", url);
 
-					var defaultBrowser = Process.Start(startInfo);
+					Process.Start(startInfo);
 
 					return true;
 				}

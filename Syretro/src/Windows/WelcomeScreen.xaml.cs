@@ -92,7 +92,7 @@ namespace Syretro.Windows
                 // File exists or directory is occupied, re-generate path
             }
 
-            DirectoryInfo info = Directory.CreateDirectory(dir);
+            Directory.CreateDirectory(dir);
 
             string final = string.Empty;
 
@@ -110,7 +110,7 @@ namespace Syretro.Windows
 
                 if (!Directory.Exists(dirpath))
                 {
-                    DirectoryInfo recursiveDir = Directory.CreateDirectory(dirpath);
+                    Directory.CreateDirectory(dirpath);
                 }
 
                 CopyFile(s, path);
@@ -249,7 +249,7 @@ namespace Syretro.Windows
 
                                                                if (eventArgs.Successful)
                                                                {
-                                                                   var op = App.CurrentApp.Dispatcher.BeginInvoke((Action) Close);
+                                                                   App.CurrentApp.Dispatcher.BeginInvoke((Action) Close);
                                                                }
                                                            };
 

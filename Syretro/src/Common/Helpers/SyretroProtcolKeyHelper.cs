@@ -215,7 +215,7 @@ namespace Syretro.Common.Helpers
 
 			byte[] packedData = new byte[compressedData.Length - compressedData.Position];
 
-			int r = compressedData.Read(packedData, 0, packedData.Length);
+			compressedData.Read(packedData, 0, packedData.Length);
 
 			return packedData;
 		}
