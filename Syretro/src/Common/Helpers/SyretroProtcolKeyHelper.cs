@@ -15,11 +15,11 @@ namespace Syretro.Common.Helpers
 		/// <summary>
 		/// Extracts the name from the fullname.
 		/// </summary>
-		/// <param name="asse"></param>
+		/// <param name="assembly"></param>
 		/// <returns></returns>
-		static string GetSimpleName(Assembly asse)
+		static string GetSimpleName(Assembly assembly)
 		{
-			string fullname = asse.FullName;
+			string fullname = assembly.FullName;
 
 			int i = fullname.IndexOf(',');
 
@@ -32,31 +32,31 @@ namespace Syretro.Common.Helpers
 		/// <summary>
 		/// Returns the strong name token.
 		/// </summary>
-		/// <param name="asse"></param>
+		/// <param name="assembly"></param>
 		/// <returns></returns>
-		static byte[] GetPublicKeyToken(Assembly asse)
+		static byte[] GetPublicKeyToken(Assembly assembly)
 		{
 			try
 			{
-				string fullnam = asse.FullName;
-				int i = fullnam.IndexOf("PublicKeyToken=");
+				string fullName = assembly.FullName;
+				int i = fullName.IndexOf("PublicKeyToken=");
 
 				if (i < 0)
-					i = fullnam.IndexOf("publickeytoken=");
+					i = fullName.IndexOf("publickeytoken=");
 
 				if (i < 0) return null;
 
 				i += 15;
 
-				if (fullnam[i] == 'n' || fullnam[i] == 'N')
+				if (fullName[i] == 'n' || fullName[i] == 'N')
 					return null;
 
-				string tstr = fullnam.Substring(i, 16);
+				string tokenText = fullName.Substring(i, 16);
 
-				long x = long.Parse(tstr,
+				long token = long.Parse(tokenText,
 					System.Globalization.NumberStyles.HexNumber);
 
-				byte[] ret = BitConverter.GetBytes(x);
+				byte[] ret = BitConverter.GetBytes(token);
 				Array.Reverse(ret);
 
 				return ret;
@@ -112,7 +112,7 @@ namespace Syretro.Common.Helpers
 		{
 			Stream input = compressedData;
 
-			MemoryStream memstrm1 = null;
+			MemoryStream unpacked = null;
 
 			// read the header 
 			UInt16 headerBytes = (UInt16)compressedData.ReadByte();
@@ -126,13 +126,13 @@ namespace Syretro.Common.Helpers
 
 			if ((headerBytes & 0x0002) != 0)
 			{
-				var d1 = new DESCryptoServiceProvider();
+				var des = new DESCryptoServiceProvider();
 
 				// 64 bit block size
 				byte[] iv = new byte[8];
 				compressedData.Read(iv, 0, 8);
 
-				d1.IV = iv;
+				des.IV = iv;
 
 				byte[] key = new byte[8];
 
@@ -152,12 +152,12 @@ namespace Syretro.Common.Helpers
 				if (allsame)
 					key = GetPublicKeyToken(Assembly.GetExecutingAssembly());
 
-				d1.Key = key;
+				des.Key = key;
 
 				const int bufferSize = 4096;
-				memstrm1 = new MemoryStream(bufferSize);
+				unpacked = new MemoryStream(bufferSize);
 
-				ICryptoTransform decryptor = d1.CreateDecryptor();
+				ICryptoTransform decryptor = des.CreateDecryptor();
 
 				int inputBlockSize = decryptor.InputBlockSize;
 				int outputBlockSize = decryptor.OutputBlockSize;
@@ -170,47 +170,47 @@ namespace Syretro.Common.Helpers
 				{
 					compressedData.Read(inBlock, 0, inputBlockSize);
 					int actualcount = decryptor.TransformBlock(inBlock, 0, inputBlockSize, outBlock, 0);
-					memstrm1.Write(outBlock, 0, actualcount);
+					unpacked.Write(outBlock, 0, actualcount);
 					current += inputBlockSize;
 				}
 
 				compressedData.Read(inBlock, 0, (int)(compressedData.Length - current));
 
-				byte[] outb = decryptor.TransformFinalBlock(inBlock, 0, (int)(compressedData.Length - current));
-				memstrm1.Write(outb, 0, outb.Length);
+				byte[] finalBlock = decryptor.TransformFinalBlock(inBlock, 0, (int)(compressedData.Length - current));
+				unpacked.Write(finalBlock, 0, finalBlock.Length);
 
-				input = memstrm1;
+				input = unpacked;
 
 				input.Position = 0;
 			}
 
 			if ((headerBytes & 0x0008) != 0)
 			{
-				var memstrm2 = new MemoryStream();
+				var inflated = new MemoryStream();
 
 				var deflaterStream = new System.IO.Compression.DeflateStream(
 					input,
 					System.IO.Compression.CompressionMode.Decompress);
 
 				const int bufferSize = 1000;
-				var buffer1 = new byte[bufferSize];
+				var buffer = new byte[bufferSize];
 				int n;
 
 				do
 				{
-					n = deflaterStream.Read(buffer1, 0, bufferSize);
+					n = deflaterStream.Read(buffer, 0, bufferSize);
 					if (n > 0)
 					{
-						memstrm2.Write(buffer1, 0, n);
+						inflated.Write(buffer, 0, n);
 					}
 				} while (n >= bufferSize);
 
-				memstrm1 = memstrm2;
+				unpacked = inflated;
 			}
 
-			if (memstrm1 != null)
+			if (unpacked != null)
 			{
-				return memstrm1.ToArray();
+				return unpacked.ToArray();
 			}
 
 			byte[] packedData = new byte[compressedData.Length - compressedData.Position];
