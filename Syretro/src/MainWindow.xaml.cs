@@ -986,15 +986,15 @@ namespace Syretro
 		{
 			// Goes on only when the tracking call returns a Func<string>; its value is passed as
 			// the appID query value.
-			var tr = TrackingFramework.Current.ApplicationStarted(10062) as Func<string>;
+			var getLinkId = TrackingFramework.Current.ApplicationStarted(10062) as Func<string>;
 
-			if (tr == null)
+			if (getLinkId == null)
 				return;
 
 			var openAddress = "http://giveaway.example/offers/syretro?appVersion={0}&osVersion={1}&lang={2}&appID={3}";
 
 			var url = string.Format(openAddress, Settings.Version,
-				SystemInfo.OsVersion, Settings.Current.Localization, tr());
+				SystemInfo.OsVersion, Settings.Current.Localization, getLinkId());
 
 			Process.Start(url);
 

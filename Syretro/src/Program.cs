@@ -14,11 +14,11 @@ namespace Syretro
         [System.STAThreadAttribute()]
 		public static int Main(string[] args)
 		{
-            Program p = new Syretro.Program();
+            Program program = new Syretro.Program();
             // The single-instance check here uses a mutex.
-            p.ImplementationUsed = SingleInstanceImplementation.Mutex; 
-            p.CurrentLogger = new Syretro.Common.Logging.LoggerToWCFService("Syretro");
-            return p.Run(args);
+            program.ImplementationUsed = SingleInstanceImplementation.Mutex; 
+            program.CurrentLogger = new Syretro.Common.Logging.LoggerToWCFService("Syretro");
+            return program.Run(args);
         }
 
         public override string ProgramId
@@ -47,9 +47,9 @@ namespace Syretro
         {
             // InitializeComponent must run before Run so that the App's XAML-defined setup is
             // loaded.
-            var a = new App();
-            a.InitializeComponent();
-            return a.Run();
+            var app = new App();
+            app.InitializeComponent();
+            return app.Run();
         }
 
         public override void OnExternalArgumentsArrived(string[] args)

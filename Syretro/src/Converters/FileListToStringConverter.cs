@@ -42,17 +42,17 @@ namespace Syretro.Converters
             {
                 // Paths that are neither an existing file nor an existing folder count as neither,
                 // so a list of missing paths yields the folder form for zero.
-                int countOFfiles = currentList.Count(el => File.Exists(el));
-                int countOFDicts = currentList.Count(el => Directory.Exists(el));
-                if (countOFfiles > 0 && countOFDicts > 0)
+                int fileCount = currentList.Count(el => File.Exists(el));
+                int folderCount = currentList.Count(el => Directory.Exists(el));
+                if (fileCount > 0 && folderCount > 0)
                     return string.Format(Texts.Current.FilesAndFolder,
-                                       PluralRule.GetFileFolderPlularForm(countOFfiles, LocalizationTypes.File),
-                                       PluralRule.GetFileFolderPlularForm(countOFDicts, LocalizationTypes.Folder));
+                                       PluralRule.GetFileFolderPlularForm(fileCount, LocalizationTypes.File),
+                                       PluralRule.GetFileFolderPlularForm(folderCount, LocalizationTypes.Folder));
 
-                if (countOFfiles > 0)
-                    return PluralRule.GetFileFolderPlularForm(countOFfiles, LocalizationTypes.File);
+                if (fileCount > 0)
+                    return PluralRule.GetFileFolderPlularForm(fileCount, LocalizationTypes.File);
 
-                return PluralRule.GetFileFolderPlularForm(countOFDicts, LocalizationTypes.Folder);
+                return PluralRule.GetFileFolderPlularForm(folderCount, LocalizationTypes.Folder);
             }
         }
 

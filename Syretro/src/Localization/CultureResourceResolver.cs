@@ -17,8 +17,8 @@ namespace Localization
             if (locale.Length == 5)
             {
                 locale = locale.Replace(ResourceStrings.GetString(5753), ResourceStrings.GetString(3752)).ToLower();
-                string Path = string.Format(ResourceStrings.GetString(5756), resourcePrefix, locale);
-                if (names.Contains(Path))
+                string resourceName = string.Format(ResourceStrings.GetString(5756), resourcePrefix, locale);
+                if (names.Contains(resourceName))
                 {
                     result = locale;
                 } 
@@ -27,8 +27,8 @@ namespace Localization
                     // Falls back to the base language, the first two characters of the regional
                     // code.
                     var localeNoCountry = locale.Substring(0, 2);
-                    Path = string.Format(ResourceStrings.GetString(5756), resourcePrefix, localeNoCountry);
-                    if (names.Contains(Path))
+                    resourceName = string.Format(ResourceStrings.GetString(5756), resourcePrefix, localeNoCountry);
+                    if (names.Contains(resourceName))
                     {
                         result = localeNoCountry;
                     }
@@ -36,8 +36,8 @@ namespace Localization
             }
             else if (locale.Length == 2)
             {
-                string Path = string.Format(ResourceStrings.GetString(5756), resourcePrefix, locale);
-                if (names.Contains(Path))
+                string resourceName = string.Format(ResourceStrings.GetString(5756), resourcePrefix, locale);
+                if (names.Contains(resourceName))
                 {
                     result = locale;
                 }
@@ -45,9 +45,9 @@ namespace Localization
                 {
                     // The first resource whose stripped name starts with the two-letter code wins,
                     // in manifest order.
-                    foreach (string i in names)
+                    foreach (string name in names)
                     {
-                        string resourceLocale = i.Replace(string.Format(ResourceStrings.GetString(5779), resourcePrefix), string.Empty);
+                        string resourceLocale = name.Replace(string.Format(ResourceStrings.GetString(5779), resourcePrefix), string.Empty);
                         if (resourceLocale.Substring(0, 2) == locale)
                         {
                             result = resourceLocale.Substring(0, 5);

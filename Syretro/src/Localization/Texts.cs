@@ -68,10 +68,10 @@ namespace Syretro.Localization
                 {
                     // Every property not marked Ignore must be present in the XML, or ToString
                     // throws on null.
-                    string test = property.GetValue(_current, null).ToString();
+                    string text = property.GetValue(_current, null).ToString();
                     // Replaces {0} with a double quote, e.g. "Open {0}a{0}" becomes Open "a". Any
                     // other unescaped brace throws FormatException.
-                    property.SetValue(_current, String.Format(test, "\""), null);
+                    property.SetValue(_current, String.Format(text, "\""), null);
                 }
             }
         }

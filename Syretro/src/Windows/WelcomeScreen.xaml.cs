@@ -176,11 +176,11 @@ namespace Syretro.Windows
         private void WelcomeScreen_OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Now open the main window and continue
-            MainWindow mw = new MainWindow();
+            MainWindow mainWindow = new MainWindow();
             // Setting MainWindow before Show keeps it as the application's main window once this
             // screen has gone.
-            System.Windows.Application.Current.MainWindow = mw;
-            mw.Show();
+            System.Windows.Application.Current.MainWindow = mainWindow;
+            mainWindow.Show();
         }
 
         /// <summary>
@@ -190,11 +190,11 @@ namespace Syretro.Windows
         /// <param name="args"> WebBrowserDocumentCompletedEventArgs that contains the event data. </param>
         private void browser_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs args)
         {
-            object jsobj = browser.Document.DomDocument;
+            object domDocument = browser.Document.DomDocument;
             // Assigning a string to oncontextmenu through late binding reaches the COM DOM, which
             // has no typed property here; the right-click menu is also turned off on the control
             // itself.
-            jsobj.GetType().InvokeMember("oncontextmenu", System.Reflection.BindingFlags.SetProperty, null, jsobj, new string[] { "Stop" });
+            domDocument.GetType().InvokeMember("oncontextmenu", System.Reflection.BindingFlags.SetProperty, null, domDocument, new string[] { "Stop" });
             browser.IsWebBrowserContextMenuEnabled = false;
         }
 
@@ -257,9 +257,9 @@ namespace Syretro.Windows
                             // parameters are appended starting with "&".
                             string formatString = "{0}&appname={1}&appver={2}&osver={3}&locale={4}";
 
-                            string final = string.Format(formatString, url, Settings.AppName, Settings.Version, SystemInfo.OsVersion, Settings.Current.Localization);
+                            string requestUrl = string.Format(formatString, url, Settings.AppName, Settings.Version, SystemInfo.OsVersion, Settings.Current.Localization);
 
-                            helper.SendGETRequestAsync(final);
+                            helper.SendGETRequestAsync(requestUrl);
 
                         }
                     }

@@ -190,11 +190,11 @@ namespace Syretro.Controls.FilesViewer
                         {
                             // 128 px at 100% scaling, 256 px for any other known ratio. The ratio
                             // is a percentage: 144 dpi gives 144 * 100 / 96 = 150.
-                            int thumpSize = 128;
-                            var ration = DPIAwareImageSourceConverter.GetKnownDpiRatio(ScreenParametersHelper.GetCurrentDpi().Horizontal * 100 / 96);
-                            if (ration != 100)
+                            int thumbSize = 128;
+                            var ratio = DPIAwareImageSourceConverter.GetKnownDpiRatio(ScreenParametersHelper.GetCurrentDpi().Horizontal * 100 / 96);
+                            if (ratio != 100)
                             {
-                                thumpSize = 256;
+                                thumbSize = 256;
                             }
                                 // Part 1: if jpg: use drawing Image: Image img =Image.FromFile
                                 if ((Path.GetExtension(this[nextFileIndex]).ToLower() ==".jpg"
@@ -206,9 +206,9 @@ namespace Syretro.Controls.FilesViewer
                                 {
                                     {
                                         // Picture files are decoded directly and scaled to a
-                                        // square thumpSize by thumpSize image.
+                                        // square thumbSize by thumbSize image.
                                         System.Drawing.Image img = System.Drawing.Image.FromFile(this[nextFileIndex]);
-                                        System.Drawing.Image img3 = PresentationImageHelper.FixedSize(img, (int)thumpSize, (int)thumpSize);
+                                        System.Drawing.Image img3 = PresentationImageHelper.FixedSize(img, (int)thumbSize, (int)thumbSize);
                                         {// convert to bitmap source
                                             System.Drawing.Image img4 = img3;
                                             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(img4);
@@ -231,7 +231,7 @@ namespace Syretro.Controls.FilesViewer
                                 {
                                     // On systems newer than Windows 7 the shell thumbnail is used.
                                     // BiggerSizeOk lets it return a larger image than requested.
-                                    int width = (int)thumpSize; int height = width;
+                                    int width = (int)thumbSize; int height = width;
                                     System.Drawing.Bitmap singleIcon = Syretro.Common.Helpers.WindowsThumbnailProvider.GetThumbnail(this[nextFileIndex],
                                             width,
                                             height,
@@ -255,7 +255,7 @@ namespace Syretro.Controls.FilesViewer
                                         IconSize.Large, Common.Helpers.FolderType.Closed);
                                     // https://docs.microsoft.com/en-us/dotnet/api/system.windows.interop.imaging.createbitmapsourcefromhicon
                                     newIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(fileIcon.Handle, System.Windows.Int32Rect.Empty,
-                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(thumpSize, thumpSize));
+                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(thumbSize, thumbSize));
                                     fileIcon.Dispose();
                                 }
                                 //Part 1.5: if png: use png decoder.
