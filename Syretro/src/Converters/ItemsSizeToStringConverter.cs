@@ -26,7 +26,7 @@ namespace Syretro.Converters
             else if (fileSize >= 1024)
                 res = string.Format(format, fileSize / 1024, Texts.Current.Size_KB);
             else if (fileSize > 0)
-                res = string.Format("{0} {1}", fileSize, Texts.Current.Size_B);
+                res = string.Format(format, fileSize, Texts.Current.Size_B);
             else
                 res = string.Format("{0}", Texts.Current.Size_Zero);
 

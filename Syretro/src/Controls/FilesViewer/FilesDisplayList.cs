@@ -208,10 +208,9 @@ namespace Syretro.Controls.FilesViewer
                                         // Picture files are decoded directly and scaled to a
                                         // square thumbSize by thumbSize image.
                                         System.Drawing.Image img = System.Drawing.Image.FromFile(this[nextFileIndex]);
-                                        System.Drawing.Image img3 = PresentationImageHelper.FixedSize(img, (int)thumbSize, (int)thumbSize);
+                                        System.Drawing.Image img3 = PresentationImageHelper.FixedSize(img, thumbSize, thumbSize);
                                         {// convert to bitmap source
-                                            System.Drawing.Image img4 = img3;
-                                            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(img4);
+                                            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(img3);
                                             IntPtr hBitmap = bmp.GetHbitmap();
                                             newIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                                                                                                   hBitmap,
@@ -231,7 +230,7 @@ namespace Syretro.Controls.FilesViewer
                                 {
                                     // On systems newer than Windows 7 the shell thumbnail is used.
                                     // BiggerSizeOk lets it return a larger image than requested.
-                                    int width = (int)thumbSize; int height = width;
+                                    int width = thumbSize; int height = width;
                                     System.Drawing.Bitmap singleIcon = Syretro.Common.Helpers.WindowsThumbnailProvider.GetThumbnail(this[nextFileIndex],
                                             width,
                                             height,
