@@ -979,7 +979,7 @@ namespace Syretro
 			CryptButtonsPanel.Visibility = Visibility.Visible;
 
 			// Deletes the temp folder that held the produced result.
-			CleanDateFromTempDir(Path.GetDirectoryName(outputPath));
+			CleanDataFromTempDir(Path.GetDirectoryName(outputPath));
 		}
 
 		private void CompleteGiveaway_OnClick(object sender, RoutedEventArgs e)
@@ -1057,7 +1057,7 @@ namespace Syretro
 			CryptButton_OnClick(sender, new RoutedEventArgs());
 		}
 
-		private void CleanDateFromTempDir(string dirPath)
+		private void CleanDataFromTempDir(string dirPath)
 		{
 			try
 			{
@@ -1093,7 +1093,7 @@ namespace Syretro
 
 			var tempPath = WorkDirHelper.GetFullPath(Common.Entities.CryptSettings.WorkingDirectoryName);
 
-			CleanDateFromTempDir(tempPath);
+			CleanDataFromTempDir(tempPath);
 		}
 
 		private static bool IsMissingPath(string path)

@@ -10,7 +10,7 @@ using System.Security.Cryptography;
 
 namespace Syretro.Common.Helpers
 {
-	static class SyretroProtcolKeyHelper
+	static class SyretroProtocolKeyHelper
 	{
 		/// <summary>
 		/// Extracts the name from the fullname.
