@@ -45,16 +45,16 @@ namespace Syretro
         private bool FilesDisplayListError;
         private bool DropZoneAreaTransformHandler;
         private bool stopRequested;
-        private bool _contactAdmin;
+        private bool _particlesStopped;
         private bool _particlesStarted;
         private string OpenFolderPath;
         private Storyboard progressbarCounterStoryboard;
         private DispatcherTimer _frameTimer;
         private Point3D _particlePosition;
-        private double _dt;
-        private double _t;
-        private int _t1;
-        private int _t2;
+        private double _deltaTime;
+        private double _elapsedTime;
+        private int _previousTickCount;
+        private int _currentTickCount;
         private ParticleSystemManager _particleSystem;
         private Random _random;
         private WindowSteps _currentStep;
@@ -173,9 +173,9 @@ namespace Syretro
 
         #region External methods
 
-        private void CheckUpdatesFinished(TormeBex.RSS.XMLRss x)
+        private void CheckUpdatesFinished(TormeBex.RSS.XMLRss rss)
         {
-            Nullable<bool> dialogResult = new TormeBex.UI.TormeBexWindow(x) { BigIconSource = new BitmapImage(new Uri("Images/Logo-Updates.png", UriKind.RelativeOrAbsolute)) }.ShowDialog();
+            Nullable<bool> dialogResult = new TormeBex.UI.TormeBexWindow(rss) { BigIconSource = new BitmapImage(new Uri("Images/Logo-Updates.png", UriKind.RelativeOrAbsolute)) }.ShowDialog();
         }
 
         #endregion
@@ -508,10 +508,10 @@ namespace Syretro
                                     readyToSend = true;
                                     taskCompletionSource.SetResult(true);
                                 });
-                                // Particles are started here, and _contactAdmin = false lets
+                                // Particles are started here, and _particlesStopped = false lets
                                 // OnFrame spawn them until the run finishes.
                                 StartParticles();
-                                _contactAdmin = false;
+                                _particlesStopped = false;
                             };
                     }
                 }));
@@ -621,8 +621,8 @@ namespace Syretro
                                 if (!wasStopRequested)
                                     DropZoneControl.ClearFields(IsDecryptView);
                                 DropZoneControl.TransformFromSliderToPassbox(IsDecryptView);
-                                // Setting _contactAdmin stops OnFrame from spawning new particles.
-                                _contactAdmin = true;
+                                // Setting _particlesStopped stops OnFrame from spawning new particles.
+                                _particlesStopped = true;
                             });
                     }));
                     return;
@@ -640,7 +640,7 @@ namespace Syretro
         private void ShowProcessResult()
         {
             DropZoneGrid.Visibility = Visibility.Collapsed;
-            _contactAdmin = true;
+            _particlesStopped = true;
             ControlAnimationExtender.CreateAnimationList(StopControl, this).LinearFadeOut(300, FillBehavior.HoldEnd)
                 .Begin((o, args) => StopControl.Visibility = Visibility.Collapsed);
             ControlAnimationExtender.CreateAnimationList(ProgressText, this).LinearFadeOut(300, FillBehavior.HoldEnd)
@@ -699,7 +699,7 @@ namespace Syretro
             // A tick every 15 ms gives about 66 frames per second.
             _frameTimer.Interval = TimeSpan.FromMilliseconds(15);
             _particlePosition = new Point3D(0, 0, 0);
-            _t1 = Environment.TickCount;
+            _previousTickCount = Environment.TickCount;
             _particleSystem = new ParticleSystemManager();
             if (_particleSystem != null)
                 ParticleModels.Children.Add(_particleSystem.CreateParticleSystem(2000, Colors.Yellow));
@@ -709,7 +709,7 @@ namespace Syretro
 
         /// <summary>
         /// Particles are initialised only once per window. Later runs reuse the running timer, and
-        /// _contactAdmin alone switches spawning on and off.
+        /// _particlesStopped alone switches spawning on and off.
         /// </summary>
         private void StartParticles()
         {
@@ -722,20 +722,20 @@ namespace Syretro
 
         void OnFrame(object sender, EventArgs e)
         {
-            _t2 = Environment.TickCount;
+            _currentTickCount = Environment.TickCount;
 
             // Elapsed time in seconds since the previous tick, for example 15 ms gives 0.015. The
             // int subtraction stays correct across a TickCount wrap because the difference also
             // wraps.
-            _dt = (_t2 - _t1) / 1000.0;
-            _t += _dt;
-            _t1 = _t2;
+            _deltaTime = (_currentTickCount - _previousTickCount) / 1000.0;
+            _elapsedTime += _deltaTime;
+            _previousTickCount = _currentTickCount;
 
-            _particleSystem.Update((float)_dt);
+            _particleSystem.Update((float)_deltaTime);
             // Up to four particles are spawned per tick while a run is active. Each uses the
             // position computed by the step before, so the very first one starts at the origin.
             for (int i = 0; i < 4; i++)
-                if (!_contactAdmin)
+                if (!_particlesStopped)
                 {
                     _particleSystem.SpawnParticle(_particlePosition, 50, Colors.Yellow, 8, 1.5 * _random.NextDouble());
                     // x lies between −150 and 150, because (r−0.5)·r'·300 uses two draws. y
