@@ -46,13 +46,13 @@ namespace Syretro.Converters
                 int folderCount = currentList.Count(el => Directory.Exists(el));
                 if (fileCount > 0 && folderCount > 0)
                     return string.Format(Texts.Current.FilesAndFolder,
-                                       PluralRule.GetFileFolderPlularForm(fileCount, LocalizationTypes.File),
-                                       PluralRule.GetFileFolderPlularForm(folderCount, LocalizationTypes.Folder));
+                                       PluralRule.GetFileFolderPluralForm(fileCount, LocalizationTypes.File),
+                                       PluralRule.GetFileFolderPluralForm(folderCount, LocalizationTypes.Folder));
 
                 if (fileCount > 0)
-                    return PluralRule.GetFileFolderPlularForm(fileCount, LocalizationTypes.File);
+                    return PluralRule.GetFileFolderPluralForm(fileCount, LocalizationTypes.File);
 
-                return PluralRule.GetFileFolderPlularForm(folderCount, LocalizationTypes.Folder);
+                return PluralRule.GetFileFolderPluralForm(folderCount, LocalizationTypes.Folder);
             }
         }
 

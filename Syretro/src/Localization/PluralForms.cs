@@ -1,7 +1,7 @@
 namespace Syretro.Localization
 {
     /// <summary>
-    /// The plural rules PluralRule.GetPrularForm applies, by their rule numbers.
+    /// The plural rules PluralRule.GetPluralForm applies, by their rule numbers.
     /// </summary>
     public enum PluralForms
     {

@@ -9,7 +9,7 @@ namespace Syretro.Localization
         /// Maps a count to a plural form index for the current localization. Languages not listed
         /// always get form 0.
         /// </summary>
-        public static int GetPrularForm(int itemsCount)
+        public static int GetPluralForm(int itemsCount)
         {
             PluralForms pluralRuile = PluralForms.CMPluralRule0;
             if (Settings.Current.Localization == "pl" || Settings.Current.Localization == "ru" ||
@@ -63,7 +63,7 @@ namespace Syretro.Localization
         /// </summary>
         public static string GetPluralStringForDays(int itemsCount, bool useDays = true, bool useHours = false)
         {
-            int localForm = GetPrularForm(itemsCount);
+            int localForm = GetPluralForm(itemsCount);
             string InnerText = "";
             string OuterText = "";
             foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
@@ -107,9 +107,9 @@ namespace Syretro.Localization
         /// "_&lt;form&gt;_" in its name, formatted with the count. It returns empty when none
         /// matches.
         /// </summary>
-        public static string GetFileFolderPlularForm(int itemsCount, LocalizationTypes type)
+        public static string GetFileFolderPluralForm(int itemsCount, LocalizationTypes type)
         {
-            int localForm = GetPrularForm(itemsCount);
+            int localForm = GetPluralForm(itemsCount);
 
             foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {

@@ -15,7 +15,7 @@ namespace Syretro.Localization
         /// <summary>
         /// Gets the plural form by its value
         /// </summary>
-        public static int GetPrularForm(int itemsCount)
+        public static int GetPluralForm(int itemsCount)
         {
             // Languages not listed below keep the unknown rule, which falls to the default case
             // and returns form 0.
@@ -85,7 +85,7 @@ namespace Syretro.Localization
         /// </summary>
         public static string GetPluralStringForDays(int itemsCount, bool useDays = true, bool useHours = false)
         {
-            int form = PluralRule.GetPrularForm(itemsCount);
+            int form = PluralRule.GetPluralForm(itemsCount);
             string innerText = "";
             string outerText = "";
 
@@ -134,12 +134,12 @@ namespace Syretro.Localization
         /// <summary>
         /// Gets the plural string from the resources
         /// </summary>
-        public static string GetFileFolderPlularForm(int itemsCount, LocalizationTypes type)
+        public static string GetFileFolderPluralForm(int itemsCount, LocalizationTypes type)
         {
             // Returns the first property with both attributes, the requested localisation type and
             // the form digit in its name, formatted with the count. Returns an empty string when
             // nothing matches.
-            int form = PluralRule.GetPrularForm(itemsCount);
+            int form = PluralRule.GetPluralForm(itemsCount);
 
             foreach (PropertyInfo pi in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {

@@ -139,7 +139,7 @@ namespace Syretro.Tests.Client
         {
             Settings.Current.Localization = localization;
 
-            Assert.Equal(forms, counts.Select(PluralRule.GetPrularForm).ToArray());
+            Assert.Equal(forms, counts.Select(PluralRule.GetPluralForm).ToArray());
         }
 
         // The ETA texts: the unit flags choose between the minutes and the seconds texts.
