@@ -56,7 +56,7 @@ namespace App.SystemInfo
 
 			}
 
-			string t = Path.Combine(tDirectoryPath, "SID.info");
+			string t = Path.Combine(tDirectoryPath, IdFileName);
 			return t;
 		}
 
