@@ -49,15 +49,14 @@ namespace App.SystemInfo
 			string tDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Path.Combine(sAssemblyName, sArchitecture));
 			if (!Directory.Exists(tDirectoryPath)) {
 				try {
-					var directoryInfo = Directory.CreateDirectory(tDirectoryPath);
+					Directory.CreateDirectory(tDirectoryPath);
 				} catch {
 					Trace.WriteLine("CreateMachineIDFileFullPath Exception : ");
 				}
 
 			}
 
-			string t = Path.Combine(tDirectoryPath, IdFileName);
-			return t;
+			return Path.Combine(tDirectoryPath, IdFileName);
 		}
 
 		/// <summary>
@@ -215,7 +214,6 @@ namespace App.SystemInfo
 
 		static string AppendChecksum(string value)
 		{
-			string tResultString = string.Empty;
 			byte[] tKey = UTF8Encoding.UTF8.GetBytes(String.Concat(value, ChecksumSalt));
 			System.Security.Cryptography.HashAlgorithm tMD5 = System.Security.Cryptography.MD5.Create();
 			byte[] tHashKey = tMD5.ComputeHash(tKey);
@@ -224,9 +222,7 @@ namespace App.SystemInfo
 			for (int i = 0; i < tHashKey.Length; i += 1) {
 				tSB.Append(tHashKey[i].ToString("x2"));
 			}
-			tResultString = String.Concat(value, tSB.ToString());
-
-			return tResultString;
+			return String.Concat(value, tSB.ToString());
 		}
 
 		static void SaveToFile(string value)
