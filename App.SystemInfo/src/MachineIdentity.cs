@@ -180,7 +180,7 @@ namespace App.SystemInfo
 			if (string.IsNullOrEmpty(value)) {
 				return false;
 			} else if (value.Length <= 32) {
-				return true == false;
+				return false;
 			} else {
 				string tValueString = value.Substring(0, value.Length - 32);
 				string thisKey = value.Substring(value.Length - 32);
@@ -198,9 +198,9 @@ namespace App.SystemInfo
 				}
 
 				if (thisKey.Equals(tSB.ToString()) == true) {
-					return true == true;
+					return true;
 				} else {
-					return true == false;
+					return false;
 				}
 			}
 		}
