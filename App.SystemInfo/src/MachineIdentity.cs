@@ -104,10 +104,10 @@ namespace App.SystemInfo
 		/// </summary>
 		static string CreateMachineId()
 		{
-			string t = Guid.NewGuid().ToString();
-			SaveToFile(t);
-			SaveToRegistry(t);
-			return t;
+			string machineId = Guid.NewGuid().ToString();
+			SaveToFile(machineId);
+			SaveToRegistry(machineId);
+			return machineId;
 		}
 
 		static bool HasStoredMachineId()
@@ -183,7 +183,7 @@ namespace App.SystemInfo
 				return false;
 			} else {
 				string tValueString = value.Substring(0, value.Length - 32);
-				string thisKey = value.Substring(value.Length - 32);
+				string storedChecksum = value.Substring(value.Length - 32);
 
 				byte[] tKey = UTF8Encoding.UTF8.GetBytes(String.Concat(tValueString, ChecksumSalt));
 				System.Security.Cryptography.HashAlgorithm tMD5 = System.Security.Cryptography.MD5.Create();
@@ -197,7 +197,7 @@ namespace App.SystemInfo
 					tSB.Append(tHashKey[i].ToString("x2"));
 				}
 
-				if (thisKey.Equals(tSB.ToString()) == true) {
+				if (storedChecksum.Equals(tSB.ToString()) == true) {
 					return true;
 				} else {
 					return false;
