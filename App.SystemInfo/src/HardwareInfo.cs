@@ -72,16 +72,16 @@ namespace App.SystemInfo
 			}
 			if (string.IsNullOrEmpty(tResult) == true) {
 				try {
-					RegistryKey tRegesitryKey = null;
+					RegistryKey tRegistryKey = null;
 					try {
 						bool is64BitOperatingSystem = Environment.Is64BitOperatingSystem;
 						// Opening the view that matches the OS bitness keeps a 32-bit process on
 						// 64-bit Windows from being redirected to the WOW64 view.
-						tRegesitryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-						tRegesitryKey = tRegesitryKey.OpenSubKey("SYSTEM\\HardwareConfig\\Current", false);
-						if (tRegesitryKey != null) {
-							string tBIOSVersion = System.Linq.Enumerable.Contains(tRegesitryKey.GetValueNames(), "_6771cf1f2ebb5dc95e2555d6af3afa14") == true ? tRegesitryKey.GetValue("_6771cf1f2ebb5dc95e2555d6af3afa14").ToString() : string.Empty;
-							string tBaseBoardProduct = System.Linq.Enumerable.Contains(tRegesitryKey.GetValueNames(), "_08630ab86ffc24e182ac0a0b8c710229") == true ? tRegesitryKey.GetValue("_08630ab86ffc24e182ac0a0b8c710229").ToString() : string.Empty;
+						tRegistryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+						tRegistryKey = tRegistryKey.OpenSubKey("SYSTEM\\HardwareConfig\\Current", false);
+						if (tRegistryKey != null) {
+							string tBIOSVersion = System.Linq.Enumerable.Contains(tRegistryKey.GetValueNames(), "_6771cf1f2ebb5dc95e2555d6af3afa14") == true ? tRegistryKey.GetValue("_6771cf1f2ebb5dc95e2555d6af3afa14").ToString() : string.Empty;
+							string tBaseBoardProduct = System.Linq.Enumerable.Contains(tRegistryKey.GetValueNames(), "_08630ab86ffc24e182ac0a0b8c710229") == true ? tRegistryKey.GetValue("_08630ab86ffc24e182ac0a0b8c710229").ToString() : string.Empty;
 							if (string.IsNullOrEmpty(tBaseBoardProduct) == false) {
 								tBaseBoardProduct = tBaseBoardProduct.Replace("_4a8ab7449dddb8a9632d463b4ac29430", "");
 								tBaseBoardProduct = tBaseBoardProduct.Replace("_a68b07eda05c67ac48a1fb4a10a0623f", "");
@@ -93,11 +93,11 @@ namespace App.SystemInfo
 							}
 							// This stays empty when the value is absent.
 							tResult = tBaseBoardProduct;
-							tRegesitryKey.Close();
+							tRegistryKey.Close();
 						}
 					} catch {
-						if (tRegesitryKey != null) {
-							tRegesitryKey.Close();
+						if (tRegistryKey != null) {
+							tRegistryKey.Close();
 						}
 					}
 				} catch {

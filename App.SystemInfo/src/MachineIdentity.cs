@@ -139,18 +139,18 @@ namespace App.SystemInfo
 		static string ReadFromRegistry()
 		{
 			string tResultString = string.Empty;
-			RegistryKey tRegestryKey = null;
+			RegistryKey tRegistryKey = null;
 			try {
 				// Reading also creates the key when it is absent.
-				tRegestryKey = Registry.CurrentUser.OpenSubKey(Path.Combine("SOFTWARE", sArchitecture), true);
-				if (tRegestryKey == null) {
-					tRegestryKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Path.Combine("SOFTWARE", sArchitecture));
+				tRegistryKey = Registry.CurrentUser.OpenSubKey(Path.Combine("SOFTWARE", sArchitecture), true);
+				if (tRegistryKey == null) {
+					tRegistryKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Path.Combine("SOFTWARE", sArchitecture));
 				}
-				if (tRegestryKey != null) {
-					if (tRegestryKey.GetValueNames().Contains(RegistryValueName) == false) {
+				if (tRegistryKey != null) {
+					if (tRegistryKey.GetValueNames().Contains(RegistryValueName) == false) {
 						return string.Empty;
 					}
-					object tObjectValue = tRegestryKey.GetValue(RegistryValueName);
+					object tObjectValue = tRegistryKey.GetValue(RegistryValueName);
 					if (tObjectValue != null) {
 						try {
 							// The value is written as REG_BINARY, so a value of any other kind
@@ -164,8 +164,8 @@ namespace App.SystemInfo
 				}
 			} catch {
 			} finally {
-				if (tRegestryKey != null) {
-					tRegestryKey.Close();
+				if (tRegistryKey != null) {
+					tRegistryKey.Close();
 				}
 			}
 			return tResultString;
@@ -242,20 +242,20 @@ namespace App.SystemInfo
 		{
 			string tValue = AppendChecksum(value);
 
-			RegistryKey tRegestryKey = null;
+			RegistryKey tRegistryKey = null;
 			try {
-				tRegestryKey = Registry.CurrentUser.OpenSubKey(Path.Combine("SOFTWARE", sArchitecture), true);
-				if (tRegestryKey == null) {
-					tRegestryKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Path.Combine("SOFTWARE", sArchitecture));
+				tRegistryKey = Registry.CurrentUser.OpenSubKey(Path.Combine("SOFTWARE", sArchitecture), true);
+				if (tRegistryKey == null) {
+					tRegistryKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(Path.Combine("SOFTWARE", sArchitecture));
 				}
-				if (tRegestryKey != null) {
-					tRegestryKey.SetValue(RegistryValueName, UTF8Encoding.UTF8.GetBytes(tValue), RegistryValueKind.Binary);
+				if (tRegistryKey != null) {
+					tRegistryKey.SetValue(RegistryValueName, UTF8Encoding.UTF8.GetBytes(tValue), RegistryValueKind.Binary);
 				}
 			} catch {
 				Trace.WriteLine("Save RegistryKey Exception");
 			} finally {
-				if (tRegestryKey != null) {
-					tRegestryKey.Close();
+				if (tRegistryKey != null) {
+					tRegistryKey.Close();
 				}
 			}
 		}
