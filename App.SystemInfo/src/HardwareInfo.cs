@@ -17,8 +17,7 @@ namespace App.SystemInfo
 		/// </summary>
 		internal static string GetOsName(ProbeCode code)
 		{
-			ProbeCode conditions = code;
-			switch (conditions) {
+			switch (code) {
 			case ProbeCode.Step00:
 				return "_b8db497881b757f296854c947d525c58";
 			case ProbeCode.Step09:
