@@ -46,8 +46,8 @@ namespace App.SystemInfo
         public AsyncHttpClient()
         {
             // This sets userAgent, so requests carry the application's product name as User-Agent
-            // unless ContentType is set again.
-            ContentType = Application.ProductName;
+            // unless UserAgent is set again.
+            UserAgent = Application.ProductName;
             Headers = new RequestHeaders(StringTable.ReadString(613)).Headers;
         }
 
@@ -102,7 +102,7 @@ namespace App.SystemInfo
                 baseUrl = value;
             }
         }
-        public String ContentType
+        public String UserAgent
         {
             get { return userAgent; }
             set { userAgent = value; }
@@ -220,7 +220,7 @@ namespace App.SystemInfo
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(requestUri);
             request.Proxy = WebRequest.GetSystemWebProxy();
             request.Credentials = CredentialCache.DefaultCredentials;
-            request.UserAgent = ContentType;
+            request.UserAgent = UserAgent;
             request.Method = StringTable.ReadString(502);
             int timeoutMilliseconds = Convert.ToInt32(timeout.TotalMilliseconds);
             request.Timeout = timeoutMilliseconds;
