@@ -127,16 +127,16 @@ namespace App.SystemInfo
             get { return bufferSize; }
             set { bufferSize = value; }
         }
-        public Boolean UseCookies
+        public Boolean IsPaused
         {
             get { return pauseGate.IsPaused; }
             set { pauseGate.IsPaused = value; }
         }
-        public void EnableCookies()
+        public void Resume()
         {
             pauseGate.IsPaused = false;
         }
-        public void DisableCookies()
+        public void Pause()
         {
             pauseGate.IsPaused = true;
         }
