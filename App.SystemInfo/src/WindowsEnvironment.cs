@@ -209,11 +209,11 @@ namespace App.SystemInfo
         /// of ProbeCode values. Reading WindowsVersion here also triggers its probe if that has not
         /// run yet.
         /// </summary>
-        public static ProcessorArchitecture Edition
+        public static ProcessorArchitecture Architecture
         {
             get
             {
-                if (!SingletonHolder095.Invoke(ref cachedEdition))
+                if (!SingletonHolder095.Invoke(ref cachedArchitecture))
                 {
                     try
                     {
@@ -230,21 +230,21 @@ namespace App.SystemInfo
                         // Two raw architecture codes map to the same result, and any unrecognised
                         // code maps to a third.
                         if (architecture == ResourceReader.ReadInt32(752))
-                            cachedEdition = (ProcessorArchitecture)ResourceReader.ReadInt32(768);
+                            cachedArchitecture = (ProcessorArchitecture)ResourceReader.ReadInt32(768);
                         else if (architecture == ResourceReader.ReadInt32(756) || architecture == ResourceReader.ReadInt32(760))
-                            cachedEdition = (ProcessorArchitecture)ResourceReader.ReadInt32(764);
+                            cachedArchitecture = (ProcessorArchitecture)ResourceReader.ReadInt32(764);
                         else
-                            cachedEdition = (ProcessorArchitecture)ResourceReader.ReadInt32(772);
+                            cachedArchitecture = (ProcessorArchitecture)ResourceReader.ReadInt32(772);
                     }
                     catch
                     { }
                 }
-                if (!SingletonHolder095.Invoke(ref cachedEdition))
+                if (!SingletonHolder095.Invoke(ref cachedArchitecture))
                     return (ProcessorArchitecture)ResourceReader.ReadInt32(776);
-                return SingletonHolder111.Invoke(ref cachedEdition);
+                return SingletonHolder111.Invoke(ref cachedArchitecture);
             }
         }
-        private static System.Nullable<ProcessorArchitecture> cachedEdition;
+        private static System.Nullable<ProcessorArchitecture> cachedArchitecture;
 
         /// <summary>
         /// Every path, including the catch block, assigns cachedProductName. There is therefore no
