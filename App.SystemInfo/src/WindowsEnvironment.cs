@@ -247,14 +247,14 @@ namespace App.SystemInfo
         private static System.Nullable<ProcessorArchitecture> cachedArchitecture;
 
         /// <summary>
-        /// Every path, including the catch block, assigns cachedProductName. There is therefore no
+        /// Every path, including the catch block, assigns cachedVirtualMachine. There is therefore no
         /// separate fallback after the probe, unlike the other properties.
         /// </summary>
-        public static VirtualMachineKind ProductName
+        public static VirtualMachineKind VirtualMachine
         {
             get
             {
-                if (!ProbeHolder008.Invoke(ref cachedProductName))
+                if (!ProbeHolder008.Invoke(ref cachedVirtualMachine))
                 {
                     try
                     {
@@ -266,28 +266,28 @@ namespace App.SystemInfo
                             // matters if the strings overlap.
                             model = ProbeHolder022.Run(model);
                             if (DefaultHolder088.Run(model, StringTable.ReadString(1308)))
-                                cachedProductName = (VirtualMachineKind)ResourceReader.ReadInt32(780);
+                                cachedVirtualMachine = (VirtualMachineKind)ResourceReader.ReadInt32(780);
                             else if (DefaultHolder088.Run(model, StringTable.ReadString(1327)))
-                                cachedProductName = (VirtualMachineKind)ResourceReader.ReadInt32(784);
+                                cachedVirtualMachine = (VirtualMachineKind)ResourceReader.ReadInt32(784);
                             else if (DefaultHolder088.Run(model, StringTable.ReadString(1348)))
-                                cachedProductName = (VirtualMachineKind)ResourceReader.ReadInt32(788);
+                                cachedVirtualMachine = (VirtualMachineKind)ResourceReader.ReadInt32(788);
                             else if (DefaultHolder088.Run(model, StringTable.ReadString(1361)))
-                                cachedProductName = (VirtualMachineKind)ResourceReader.ReadInt32(792);
+                                cachedVirtualMachine = (VirtualMachineKind)ResourceReader.ReadInt32(792);
                             else
-                                cachedProductName = (VirtualMachineKind)ResourceReader.ReadInt32(796);
+                                cachedVirtualMachine = (VirtualMachineKind)ResourceReader.ReadInt32(796);
                         }
                         else
-                            cachedProductName = (VirtualMachineKind)ResourceReader.ReadInt32(800);
+                            cachedVirtualMachine = (VirtualMachineKind)ResourceReader.ReadInt32(800);
                     }
                     catch
                     {
-                        cachedProductName = (VirtualMachineKind)ResourceReader.ReadInt32(804);
+                        cachedVirtualMachine = (VirtualMachineKind)ResourceReader.ReadInt32(804);
                     }
                 }
-                return ProbeHolder018.Invoke(ref cachedProductName);
+                return ProbeHolder018.Invoke(ref cachedVirtualMachine);
             }
         }
-        private static System.Nullable<VirtualMachineKind> cachedProductName;
+        private static System.Nullable<VirtualMachineKind> cachedVirtualMachine;
 
         public static bool IsModernWindows
         {
@@ -295,7 +295,7 @@ namespace App.SystemInfo
             {
                 // This depends on the numeric order of VirtualMachineKind values being above the
                 // threshold read here.
-                return (int)ProductName > ResourceReader.ReadInt32(808);
+                return (int)VirtualMachine > ResourceReader.ReadInt32(808);
             }
         }
 
