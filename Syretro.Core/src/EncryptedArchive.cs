@@ -103,7 +103,7 @@ namespace Syretro.Core
             m_locator = new EncryptedArchiveDirectoryLocator();
             m_locator.Version = ArchiveVersion;
             m_locator.Flags = CreateFlags;
-            m_locator.Reserved1 = StaticResources.ENHeaderElementaDirLocatorR1;
+            m_locator.Reserved1 = StaticResources.ENHeaderElementDirLocatorR1;
             m_locator.Reserved2 = StaticResources.ENFlagAES256;
             m_locator.Salt = RandomBytes(StaticResources.ENCR_SALT_LENGTH);
             m_locator.PasswordHint = hint;

@@ -84,7 +84,7 @@ namespace Syretro.Core
         /// This is a fixed 64-bit value, not derived from text. It is compared as a whole ulong,
         /// unlike the four-byte markers above.
         /// </summary>
-        public static readonly ulong ENHeaderElementaDirLocatorR1 = 0x3145565245534552;
+        public static readonly ulong ENHeaderElementDirLocatorR1 = 0x3145565245534552;
 
         /// <summary>
         /// Item type codes stored as a single byte. Readers that get any other value should report
