@@ -267,10 +267,10 @@ namespace Syretro.Core
                     {
                         // Encoding.GetString never returns null, so only the dataLeft check above
                         // guards this read.
-                        string h = Encoding.UTF8.GetString(reader.ReadBytes(hint_length));
-                        if (h == null)
+                        string hint = Encoding.UTF8.GetString(reader.ReadBytes(hint_length));
+                        if (hint == null)
                             return false;
-                        PasswordHint = h;
+                        PasswordHint = hint;
                     }
                     else
                     {
