@@ -178,8 +178,7 @@ namespace Syretro.Core
 
                     writer.Flush();
 
-                    byte[] data = memStream.ToArray();
-                    return data;
+                    return memStream.ToArray();
                 }
             }
         }
