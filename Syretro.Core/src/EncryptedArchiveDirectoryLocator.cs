@@ -235,7 +235,7 @@ namespace Syretro.Core
                             return false;
 
                         Salt = reader.ReadBytes((int)StaticResources.ENCR_SALT_LENGTH);
-                        dataLeft -= (uint)(4 + StaticResources.ENCR_SALT_LENGTH);
+                        dataLeft -= (4 + StaticResources.ENCR_SALT_LENGTH);
                     }
 
                     // optional
