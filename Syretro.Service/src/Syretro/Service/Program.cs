@@ -37,13 +37,13 @@ namespace Syretro.Service
                     {
                         // Rotation keeps the four highest-numbered log files and writes the new
                         // one one index above them.
-                        var oldFIles = Directory.GetFiles(logDir.FullName, "*" + LoggerToTextFileWithMessageSource.LogFileFullExtension);
-                        var reIndexes = new Dictionary<long, string>(oldFIles.Length);
-                        var re = new Regex(@".(\d+)" + Regex.Escape(LoggerToTextFileWithMessageSource.LogFileFullExtension)+"$", RegexOptions.IgnoreCase);
-                        for (int i = 0; i < oldFIles.Length; i++)
+                        var oldFiles = Directory.GetFiles(logDir.FullName, "*" + LoggerToTextFileWithMessageSource.LogFileFullExtension);
+                        var filesByIndex = new Dictionary<long, string>(oldFiles.Length);
+                        var indexPattern = new Regex(@".(\d+)" + Regex.Escape(LoggerToTextFileWithMessageSource.LogFileFullExtension)+"$", RegexOptions.IgnoreCase);
+                        for (int i = 0; i < oldFiles.Length; i++)
                         {
-                            var fileName = oldFIles[i];
-                            var match = re.Match(fileName);
+                            var fileName = oldFiles[i];
+                            var match = indexPattern.Match(fileName);
                             if (match.Success)
                             {
                                 try
@@ -53,7 +53,7 @@ namespace Syretro.Service
                                     var idx = long.Parse(match.Groups[1].Value);
                                     // A later file with the same index replaces the earlier entry,
                                     // and only the last one is considered for deletion.
-                                    reIndexes[idx] = fileName;
+                                    filesByIndex[idx] = fileName;
                                     if (idx > maxIndex)
                                         maxIndex = idx;
                                 }
@@ -61,7 +61,7 @@ namespace Syretro.Service
                             }
                         }
 
-                        foreach (var item in reIndexes)
+                        foreach (var item in filesByIndex)
                         {
                             // For example, if maxIndex is 10, indexes 6 and below are deleted, 7
                             // to 10 are kept, and the new log is Logs.11.
