@@ -119,9 +119,9 @@ namespace Syretro.Service
                     // Exits with code 2 if another process is named after the service. Otherwise it
                     // falls through to the standard success code.
                     case "--test-instance":
-                        foreach (var srv in new[] { ServiceName })
+                        foreach (var name in new[] { ServiceName })
                         {
-                            var processes = System.Diagnostics.Process.GetProcessesByName(srv);
+                            var processes = System.Diagnostics.Process.GetProcessesByName(name);
                             if (Array.Exists(processes, p => p.Id != Process.GetCurrentProcess().Id))
                             {
                                 return 2;
@@ -134,15 +134,15 @@ namespace Syretro.Service
                         try
                         {
                             var names = new[] { ServiceName };
-                            var goodProcesses = new List<System.Diagnostics.Process>();
-                            for (int x = 0; x < names.Length; x++)
-                                goodProcesses.AddRange(Process.GetProcessesByName(names[x]));
-                            for (int i = 0; i < goodProcesses.Count; i++)
+                            var processes = new List<System.Diagnostics.Process>();
+                            for (int i = 0; i < names.Length; i++)
+                                processes.AddRange(Process.GetProcessesByName(names[i]));
+                            for (int i = 0; i < processes.Count; i++)
                             {
                                 try
                                 {
-                                    if (goodProcesses[i].Id != Process.GetCurrentProcess().Id)
-                                        goodProcesses[i].Kill();
+                                    if (processes[i].Id != Process.GetCurrentProcess().Id)
+                                        processes[i].Kill();
                                 }
                                 catch { }
                             }
