@@ -72,12 +72,12 @@ namespace Syretro.Service
         //Temporary directory cleanup. Should not do harm and th simples way to remove any temporary EXEs
         public void CleanUp()
         {
-            var di = new DirectoryInfo(WorkDirHelper.GetFullPath(""));
+            var workDirectory = new DirectoryInfo(WorkDirHelper.GetFullPath(""));
             try 
             { 
                 // A recursive delete. Any failure is swallowed, including a missing folder or
                 // files that are still locked, so start and stop never fail here.
-                di.Delete(true); 
+                workDirectory.Delete(true); 
             }
             catch {}
         }
@@ -116,9 +116,9 @@ namespace Syretro.Service
                 // read.
                 if (_currentSessionId < 0)
                 {
-                    var ses = Syretro.Common.Helpers.NativeCodeHelper.WTSGetActiveConsoleSessionId();
-                    if (ses != uint.MaxValue)
-                        _currentSessionId = (int)ses;
+                    var sessionId = Syretro.Common.Helpers.NativeCodeHelper.WTSGetActiveConsoleSessionId();
+                    if (sessionId != uint.MaxValue)
+                        _currentSessionId = (int)sessionId;
                 }
                 return _currentSessionId;
             }
