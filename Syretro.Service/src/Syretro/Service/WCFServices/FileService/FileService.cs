@@ -55,11 +55,11 @@ namespace Syretro.Service.WCFServices.FileService {
 			}
 		}
 
-		public void CryptEntries(List<string> entrieList, IconPreview preview, string password,
+		public void CryptEntries(List<string> entriesList, IconPreview preview, string password,
 		                         string hint) {
 			ResetFileManager();
 
-			_fileManager.CryptEntries(entrieList, preview, password, hint);
+			_fileManager.CryptEntries(entriesList, preview, password, hint);
 		}
 
 		public void StopCryptProcess() {
@@ -206,12 +206,12 @@ namespace Syretro.Service.WCFServices.FileService {
 			}
 		}
 
-		private void DoSpecialEvent(Tuple<string, string> errorTuple) {
+		private void DoSpecialEvent(Tuple<string, string> eventTuple) {
 			lock(this) {
                 var channelKeys = new List<string>(_Channels.Keys);
                 for (var i = 0; i < channelKeys.Count; i++) {
 					try {
-						_Channels[channelKeys[i]].OnSpecialEvent(errorTuple);
+						_Channels[channelKeys[i]].OnSpecialEvent(eventTuple);
 					}
 					catch {
 						_Channels.Remove(channelKeys[i]);
@@ -253,17 +253,17 @@ namespace Syretro.Service.WCFServices.FileService {
 
 		private void RunProcedure(string directory, CancellationToken cancellationToken) {
 			//It runs until no more directories are detected
-			Queue<string> filesQueue = new Queue<string>();
-			filesQueue.Enqueue(directory);
+			Queue<string> directoriesQueue = new Queue<string>();
+			directoriesQueue.Enqueue(directory);
 
-			while (filesQueue.Count > 0) {
+			while (directoriesQueue.Count > 0) {
 				cancellationToken.ThrowIfCancellationRequested();
 
 				if (cancellationToken.IsCancellationRequested) {
 					return;
 				}
 
-				directory = filesQueue.Dequeue();
+				directory = directoriesQueue.Dequeue();
 
 				try {
                     foreach (var subDir in Directory.GetDirectories(directory)) {
@@ -271,7 +271,7 @@ namespace Syretro.Service.WCFServices.FileService {
 
 						//If the current FileSistemInfo is a Sim Link, we don´t want to take it into account.
 						if (!directoryInfo.Attributes.HasFlag(FileAttributes.ReparsePoint)) {
-							filesQueue.Enqueue(subDir);
+							directoriesQueue.Enqueue(subDir);
 						}
 					}
 				}
@@ -367,9 +367,9 @@ namespace Syretro.Service.WCFServices.FileService {
 			}
 		}
 
-		private void Calculate(string s) {
+		private void Calculate(string file) {
 			try {
-				CalculatedSize += new FileInfo(s).Length;
+				CalculatedSize += new FileInfo(file).Length;
 			}
 			catch (Exception exception) {
 				Console.Error.WriteLine(exception);
