@@ -235,7 +235,7 @@ namespace Syretro.Service.WCFServices.FileService {
 
 			Task calculationSizeTask = taskFactory.StartNew(() => RunProcedure(directory, cancellationToken), cancellationToken);
 
-			Task doTask = taskFactory.StartNew(() => WaitForCalculation(calculationSizeTask));
+			taskFactory.StartNew(() => WaitForCalculation(calculationSizeTask));
 		}
 
 		private void CancelCalculation() {
