@@ -233,7 +233,7 @@ namespace Syretro.Service.WCFServices.FileService {
 
 			TaskFactory taskFactory = new TaskFactory();
 
-			Task calculationSizeTask = taskFactory.StartNew(() => RunProcedure(directory, cancellationToken), cancellationToken);
+			Task calculationSizeTask = taskFactory.StartNew(() => CalculateDirectorySize(directory, cancellationToken), cancellationToken);
 
 			taskFactory.StartNew(() => WaitForCalculation(calculationSizeTask));
 		}
@@ -251,7 +251,7 @@ namespace Syretro.Service.WCFServices.FileService {
 			}
 		}
 
-		private void RunProcedure(string directory, CancellationToken cancellationToken) {
+		private void CalculateDirectorySize(string directory, CancellationToken cancellationToken) {
 			//It runs until no more directories are detected
 			Queue<string> directoriesQueue = new Queue<string>();
 			directoriesQueue.Enqueue(directory);
