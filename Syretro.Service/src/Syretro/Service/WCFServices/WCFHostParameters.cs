@@ -27,15 +27,13 @@ namespace Syretro.Service.WCFServices {
 
 				LoggingService.LoggingService loggingService = new LoggingService.LoggingService(ProgramBase.Current.CurrentLogger as LoggerToTextFileWithMessageSource);
 
-				WCFHostParameters parameters = new WCFHostParameters() {
+				_loggingServiceParameters = new WCFHostParameters() {
 					HostBinding = binding,
 					AssociatedWCFUri = WCFUri.GetLoggingServiceUri(),
 					ContractType = typeof (ILoggingService),
 					ServiceType = typeof (LoggingService.LoggingService),
 					ServiceSingletonInstance = loggingService
 				};
-
-				_loggingServiceParameters = parameters;
 			}
 
 			return _loggingServiceParameters;
@@ -56,14 +54,12 @@ namespace Syretro.Service.WCFServices {
 				binding.MaxReceivedMessageSize = Int32.MaxValue;
 				binding.MaxBufferPoolSize = Int32.MaxValue;
 
-				WCFHostParameters parameters = new WCFHostParameters() {
+				_fileServiceParameters = new WCFHostParameters() {
 					HostBinding = binding,
 					AssociatedWCFUri = WCFUri.GetFileServiceUri(),
 					ContractType = typeof (IFileService),
 					ServiceType = typeof (FileService.FileService)
 				};
-
-				_fileServiceParameters = parameters;
 			}
 
 			return _fileServiceParameters;
