@@ -36,16 +36,16 @@ namespace Bootstrap
             if (args.Name.StartsWith(name))
             {
                 var stream = exeAssembly.GetManifestResourceStream(name);
-                var buff = EmbeddedStreamReader.ReadBytes(97L, stream);
-                var assembly = Assembly.Load(buff);
+                var rawAssembly = EmbeddedStreamReader.ReadBytes(97L, stream);
+                var assembly = Assembly.Load(rawAssembly);
                 return assembly;
             }
             return null;
         }
 
-        static string GetSimpleName(Assembly a)
+        static string GetSimpleName(Assembly assembly)
         {
-            var name = a.FullName;
+            var name = assembly.FullName;
             var firstCommaIdx = name.IndexOf(',');
             if (firstCommaIdx >= 0)
                 name = name.Substring(0, firstCommaIdx);
