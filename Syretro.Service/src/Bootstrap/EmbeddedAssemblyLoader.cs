@@ -37,8 +37,7 @@ namespace Bootstrap
             {
                 var stream = exeAssembly.GetManifestResourceStream(name);
                 var rawAssembly = EmbeddedStreamReader.ReadBytes(97L, stream);
-                var assembly = Assembly.Load(rawAssembly);
-                return assembly;
+                return Assembly.Load(rawAssembly);
             }
             return null;
         }
