@@ -138,7 +138,7 @@ namespace Syretro
         public MainWindow()
         {
             FilesDisplayList = new FilesDisplayList();
-            var greeted = FileServiceHelper.Current.EnsureClientOpened();
+            FileServiceHelper.Current.EnsureClientOpened();
             #region Subscribe to crypting and decrypting events
 
             FileServiceHelper.Current.ProcessStarted += ProcessStarted;
@@ -175,7 +175,7 @@ namespace Syretro
 
         private void CheckUpdatesFinished(TormeBex.RSS.XMLRss rss)
         {
-            Nullable<bool> dialogResult = new TormeBex.UI.TormeBexWindow(rss) { BigIconSource = new BitmapImage(new Uri("Images/Logo-Updates.png", UriKind.RelativeOrAbsolute)) }.ShowDialog();
+            new TormeBex.UI.TormeBexWindow(rss) { BigIconSource = new BitmapImage(new Uri("Images/Logo-Updates.png", UriKind.RelativeOrAbsolute)) }.ShowDialog();
         }
 
         #endregion
@@ -235,7 +235,7 @@ namespace Syretro
                 save.Result = MessageBoxResult.No;
                 save.YesButtonText = Texts.Current.Message_Button_Exit;
                 save.NoButtonText = Texts.Current.Message_Button_CancelAction;
-                bool? dialogResult = save.ShowDialog();
+                save.ShowDialog();
                 if (save.Result == MessageBoxResult.No)
                     return;
             }
@@ -551,7 +551,7 @@ namespace Syretro
                 taskCompletionSource.Task.ContinueWith(tc =>
                 {
                     taskCompletionSource = new TaskCompletionSource<bool>();
-                    var t = Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (progressbarCounterStoryboard != null)
                             progressbarCounterStoryboard.Stop(this);
@@ -803,14 +803,14 @@ namespace Syretro
                         }
                         catch (UnauthorizedAccessException unauthorizedAccessException)
                         {
-                            bool? dialogResult = new DMMessageBox(Texts.Current.Message_Save_NoPermission, "", MessageBoxButton.OK, MessageBoxImage.Hand)
+                            new DMMessageBox(Texts.Current.Message_Save_NoPermission, "", MessageBoxButton.OK, MessageBoxImage.Hand)
                                 {YesButtonText = Texts.Current.Button_OK}.ShowDialog();
                             Logger.Log(Texts.Current.Message_Error_Crypto_Log + unauthorizedAccessException);
                             return;
                         }
                         catch (Exception ex)
                         {
-                            bool? dialogResult = new DMMessageBox(Texts.Current.Message_Save_InternalError, "", MessageBoxButton.OK, MessageBoxImage.Hand)
+                            new DMMessageBox(Texts.Current.Message_Save_InternalError, "", MessageBoxButton.OK, MessageBoxImage.Hand)
                                 {YesButtonText = Texts.Current.Button_OK}.ShowDialog();
                             Logger.Log(Texts.Current.Message_Error_Crypto_Log + ex);
                             return;
@@ -830,7 +830,7 @@ namespace Syretro
                     }
                     catch (Exception ex)
                     {
-                        bool? dialogResult = new DMMessageBox(Texts.Current.Message_Save_InternalError, "", MessageBoxButton.OK, MessageBoxImage.Hand)
+                        new DMMessageBox(Texts.Current.Message_Save_InternalError, "", MessageBoxButton.OK, MessageBoxImage.Hand)
                                 {YesButtonText = Texts.Current.Button_OK}.ShowDialog();
                         Logger.Log(Texts.Current.Message_Error_Crypto_Log + ex);
                     }
@@ -856,13 +856,13 @@ namespace Syretro
                     }
                     catch (UnauthorizedAccessException unauthorizedAccessException)
                     {
-                        bool? dialogResult = new DMMessageBox(Texts.Current.Message_Save_NoPermission, "", MessageBoxButton.OK, MessageBoxImage.Hand)
+                        new DMMessageBox(Texts.Current.Message_Save_NoPermission, "", MessageBoxButton.OK, MessageBoxImage.Hand)
                                 {YesButtonText = Texts.Current.Button_OK}.ShowDialog();
                         Logger.Log(Texts.Current.Message_Error_Crypto_Log + unauthorizedAccessException);
                     }
                     catch (Exception ex)
                     {
-                        bool? dialogResult = new DMMessageBox(Texts.Current.Message_Save_InternalError, "", MessageBoxButton.OK, MessageBoxImage.Hand)
+                        new DMMessageBox(Texts.Current.Message_Save_InternalError, "", MessageBoxButton.OK, MessageBoxImage.Hand)
                                 {YesButtonText = Texts.Current.Button_OK}.ShowDialog();
                         Logger.Log(Texts.Current.Message_Error_Crypto_Log + ex);
                     }
@@ -936,7 +936,7 @@ namespace Syretro
 
             var trackingUriString = String.Format(Texts.Current.Message_Tracking, Settings.Version, SystemInfo.OsVersion, Settings.Current.Localization,
                                                   attempt());
-            var process = Process.Start(trackingUriString);
+            Process.Start(trackingUriString);
             StartOverButton_OnClick(sender, e);
         }
 
@@ -968,7 +968,7 @@ namespace Syretro
                         YesButtonText = Texts.Current.Button_OK,
                         Owner = this
                     };
-                    Nullable<bool> dialogResult = notice.ShowDialog();
+                    notice.ShowDialog();
                 }
             }
         }
@@ -1061,7 +1061,7 @@ namespace Syretro
                 if (!File.Exists(files[0]))
                 {
                     string filename = Path.GetFileName(files[0]);
-                    var uiIssue = new DMMessageBox(String.Format(Texts.Current.Message_Error_Crypto_FileIssue_Deleted, filename), "", MessageBoxButton.OK,
+                    new DMMessageBox(String.Format(Texts.Current.Message_Error_Crypto_FileIssue_Deleted, filename), "", MessageBoxButton.OK,
                                                    MessageBoxImage.Warning)
                                       { YesButtonText = Texts.Current.Button_Cancel }.ShowDialog();
                     CancelButton_OnClick(this, new RoutedEventArgs());
@@ -1079,7 +1079,7 @@ namespace Syretro
                     // All the files are missing, need to go back
                     if (files.All(x => !File.Exists(x) && !Directory.Exists(x)))
                     {
-                        var uiIssue = new DMMessageBox(String.Format(Texts.Current.Message_Error_All_FileIssue_Deleted, filename), "", MessageBoxButton.OK,
+                        new DMMessageBox(String.Format(Texts.Current.Message_Error_All_FileIssue_Deleted, filename), "", MessageBoxButton.OK,
                                                    MessageBoxImage.Warning)
                                       { YesButtonText = Texts.Current.Button_Cancel }.ShowDialog();
                         CancelButton_OnClick(this, new RoutedEventArgs());
@@ -1095,7 +1095,7 @@ namespace Syretro
                             NoButtonText = Texts.Current.Message_Button_CancelEncryption,
                             YesButtonText = Texts.Current.Message_Button_ContinueEncryption
                         };
-                        Nullable<bool> dialogResult = uiIssue.ShowDialog();
+                        uiIssue.ShowDialog();
                         // No, which is also the default result, cancels the run without resetting
                         // the view.
                         if (uiIssue.Result == MessageBoxResult.No)
@@ -1125,7 +1125,7 @@ namespace Syretro
                 var message =
                     new DMMessageBox(stringToEcho, String.Empty, MessageBoxButton.OK, MessageBoxImage.Warning)
                         {YesButtonText = Texts.Current.Message_Button_CancelEncryption};
-                var yes = message.ShowDialog();
+                message.ShowDialog();
                 return false;
             }
             #endregion
