@@ -36,14 +36,14 @@ namespace Syretro
     {
         #region Public properties
 
-        private bool readyToSend;
-        private bool sendDone;
+        private bool _sliderReady;
+        private bool _finalStepScheduled;
         private bool needToSave;
-        private bool noPermission;
+        private bool _isProcessRunning;
         private bool _crypting;
         private bool wasFileChanged;
         private bool FilesDisplayListError;
-        private bool DropZoneAreaTransformHandler;
+        private bool _sliderHandlerAttached;
         private bool stopRequested;
         private bool _particlesStopped;
         private bool _particlesStarted;
@@ -225,10 +225,10 @@ namespace Syretro
                     fileToPersistChanged = true;
             }
 
-            // noPermission is true from ProcessStarted until the finish continuation runs. Closing
+            // _isProcessRunning is true from ProcessStarted until the finish continuation runs. Closing
             // during that time asks for confirmation, and the default result No keeps the window
             // open.
-            if (noPermission)
+            if (_isProcessRunning)
             {
                 string canClose = string.Format(Texts.Current.Message_Closing_Confirmation, new object[] { });
                 var save = new Syretro.Windows.DMMessageBox(canClose, "", MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -476,10 +476,10 @@ namespace Syretro
         {
             OutputLocation = e.Parameter;
             _crypting = true;
-            sendDone = false;
+            _finalStepScheduled = false;
             needToSave = false;
             wasFileChanged = false;
-            noPermission = true;
+            _isProcessRunning = true;
             taskCompletionSource = new TaskCompletionSource<bool>();
             _cryptingCompletionSource = new TaskCompletionSource<bool>();
 
@@ -490,9 +490,9 @@ namespace Syretro
                     // The slider handler is attached only once per window. It reads
                     // taskCompletionSource and the other fields when it fires, so later runs use
                     // their own fresh sources.
-                    if (!DropZoneAreaTransformHandler)
+                    if (!_sliderHandlerAttached)
                     {
-                        DropZoneAreaTransformHandler = true;
+                        _sliderHandlerAttached = true;
                         DropZoneControl.TransitionToSliderCompleted += (s, ee) =>
                             {
                                 DropZoneControl.Visibility = System.Windows.Visibility.Collapsed;
@@ -505,7 +505,7 @@ namespace Syretro
                                     .LinearMarginSlideTo(1500, marginBottom: 132, holdEnd: FillBehavior.HoldEnd)
                                 .Begin((el, args) =>
                                 {
-                                    readyToSend = true;
+                                    _sliderReady = true;
                                     taskCompletionSource.SetResult(true);
                                 });
                                 // Particles are started here, and _particlesStopped = false lets
@@ -519,12 +519,12 @@ namespace Syretro
 
         private void ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            bool sending = true;
-            // Slides only happen below 100%, after the first slide has ended (readyToSend), and
+            bool canAnimate = true;
+            // Slides only happen below 100%, after the first slide has ended (_sliderReady), and
             // while a run is active.
-            if (e.Percent < 100 && readyToSend && _crypting && sending)
+            if (e.Percent < 100 && _sliderReady && _crypting && canAnimate)
             {
-                sending = false;
+                canAnimate = false;
                 // The bottom margin grows by 2 per percent from 132. For example, 50% gives 232
                 // and 99% gives 330.
                 double endMargin = 132 + e.Percent * 2;
@@ -535,16 +535,16 @@ namespace Syretro
                         .LinearMarginSlideTo(100, marginBottom: endMargin, holdEnd: FillBehavior.HoldEnd)
                         .Begin((el, args) =>
                                {
-                                   sending = true;
+                                   canAnimate = true;
                                });
                     this.ETA = e.ETA.TotalSeconds;
                 }));
             }
-            // The 100% step runs once per run because of sendDone. It waits for the first slide,
+            // The 100% step runs once per run because of _finalStepScheduled. It waits for the first slide,
             // then moves the slider to 400 over 800 ms.
-            if (e.Percent >= 100 && sending && sendDone == false)
+            if (e.Percent >= 100 && canAnimate && _finalStepScheduled == false)
             {
-                sendDone = true;
+                _finalStepScheduled = true;
 
                 // The continuation has no scheduler, so the UI work is marshalled through the
                 // dispatcher.
@@ -586,7 +586,7 @@ namespace Syretro
                             .LinearMarginSlideTo(2500, marginBottom: 400, holdEnd: FillBehavior.HoldEnd).Begin((object s, EventArgs ee) =>
                             {
                                 _cryptingCompletionSource.TrySetResult(true);
-                                noPermission = false;
+                                _isProcessRunning = false;
                             });
                     }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
@@ -598,7 +598,7 @@ namespace Syretro
             _cryptingCompletionSource.Task.ContinueWith(task =>
             {
                 _cryptingCompletionSource = new TaskCompletionSource<bool>();
-                noPermission = false;
+                _isProcessRunning = false;
                 // A failed run or a stopped one slides back to 50 and restores the password box.
                 // stopRequested is copied before it is reset, because the animation callback reads
                 // the copy later.
@@ -746,13 +746,13 @@ namespace Syretro
 
         /// <summary>
         /// The flags are set before the service is told to stop. This way a ProcessFinished raised
-        /// by stopping sees stopRequested and returns to the password box. readyToSend = false also
+        /// by stopping sees stopRequested and returns to the password box. _sliderReady = false also
         /// blocks further progress slides.
         /// </summary>
         private void StopButton_OnClick(object sender, RoutedEventArgs e)
         {
             stopRequested = true;
-            readyToSend = false;
+            _sliderReady = false;
             // TrySetResult is used so that this still succeeds if the source was already
             // completed.
             _cryptingCompletionSource.TrySetResult(true);
@@ -900,7 +900,7 @@ namespace Syretro
                 else if (save.Result == MessageBoxResult.No)
                     fileToPersistChanged = true;
             }
-            readyToSend = false;
+            _sliderReady = false;
             ControlAnimationExtender.CreateAnimationList(DropZoneGrid, this).LinearMarginSlideTo(1, marginBottom: 50, holdEnd: FillBehavior.HoldEnd).Begin();
             DropZoneControl.Visibility = System.Windows.Visibility.Visible;
 
