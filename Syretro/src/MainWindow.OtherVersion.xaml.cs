@@ -230,13 +230,13 @@ namespace Syretro
             // open.
             if (_isProcessRunning)
             {
-                string canClose = string.Format(Texts.Current.Message_Closing_Confirmation, new object[] { });
-                var save = new Syretro.Windows.DMMessageBox(canClose, "", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                save.Result = MessageBoxResult.No;
-                save.YesButtonText = Texts.Current.Message_Button_Exit;
-                save.NoButtonText = Texts.Current.Message_Button_CancelAction;
-                save.ShowDialog();
-                if (save.Result == MessageBoxResult.No)
+                string closingMessage = string.Format(Texts.Current.Message_Closing_Confirmation, new object[] { });
+                var closingBox = new Syretro.Windows.DMMessageBox(closingMessage, "", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                closingBox.Result = MessageBoxResult.No;
+                closingBox.YesButtonText = Texts.Current.Message_Button_Exit;
+                closingBox.NoButtonText = Texts.Current.Message_Button_CancelAction;
+                closingBox.ShowDialog();
+                if (closingBox.Result == MessageBoxResult.No)
                     return;
             }
 
