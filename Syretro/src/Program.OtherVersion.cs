@@ -77,8 +77,7 @@ namespace Syretro
         /// </summary>
         public override Syretro.Common.WCFHelpers.WCFUriBase GetSingleInstanceWcfUri(int processId)
         {
-            Syretro.Common.WCFHelpers.WCFUri uri = Syretro.Common.WCFHelpers.WCFUri.GetSingleInstanceServiceUri(processId.ToString());
-            return uri;
+            return Syretro.Common.WCFHelpers.WCFUri.GetSingleInstanceServiceUri(processId.ToString());
         }
 
         /// <summary>

@@ -122,14 +122,14 @@ namespace Syretro.Windows
             {
                 case MessageBoxButton.OKCancel:
                     YesButton.Visibility = Visibility.Visible;
-                    bool focus1 = YesButton.Focus();
+                    YesButton.Focus();
                     NoButton.Visibility = Visibility.Collapsed;
                     CancelButton.Visibility = Visibility.Visible;
                     break;
 
                 case MessageBoxButton.YesNo:
                     YesButton.Visibility = Visibility.Visible;
-                    bool focus2 = YesButton.Focus();
+                    YesButton.Focus();
                     NoButton.Visibility = Visibility.Visible;
                     CancelButton.Visibility = Visibility.Collapsed;
                     break;
@@ -138,12 +138,12 @@ namespace Syretro.Windows
                     YesButton.Visibility = Visibility.Visible;
                     NoButton.Visibility = Visibility.Visible;
                     CancelButton.Visibility = Visibility.Visible;
-                    bool focus3 = YesButton.Focus();
+                    YesButton.Focus();
                     break;
 
                 default:
                     YesButton.Visibility = Visibility.Visible;
-                    bool focus4 = YesButton.Focus();
+                    YesButton.Focus();
                     NoButton.Visibility = Visibility.Collapsed;
                     CancelButton.Visibility = Visibility.Collapsed;
                     break;
