@@ -11,31 +11,31 @@ namespace Syretro.Localization
         /// </summary>
         public static int GetPluralForm(int itemsCount)
         {
-            PluralForms pluralRuile = PluralForms.CMPluralRule0;
+            PluralForms form = PluralForms.CMPluralRule0;
             if (Settings.Current.Localization == "pl" || Settings.Current.Localization == "ru" ||
                 Settings.Current.Localization == "uk")
             {
-                pluralRuile = PluralForms.CMPluralRule7;
+                form = PluralForms.CMPluralRule7;
             }
             else if (Settings.Current.Localization == "nn" || Settings.Current.Localization == "nb")
             {
-                pluralRuile = PluralForms.CMPluralRule1;
+                form = PluralForms.CMPluralRule1;
             }
             else if (Settings.Current.Localization == "pt" || Settings.Current.Localization == "pt-br")
             {
-                pluralRuile = PluralForms.CMPluralRule2;
+                form = PluralForms.CMPluralRule2;
             }
             else if (Settings.Current.Localization == "cs" || Settings.Current.Localization == "sk")
             {
-                pluralRuile = PluralForms.CMPluralRule9;
+                form = PluralForms.CMPluralRule9;
             }
             else if (Settings.Current.Localization == "fr")
             {
-                pluralRuile = PluralForms.CMPluralRule2;
+                form = PluralForms.CMPluralRule2;
             }
 
             int res = 0;
-            switch (pluralRuile)
+            switch (form)
             {
                 case PluralForms.CMPluralRule0:
                     res = 0; break;
@@ -69,11 +69,11 @@ namespace Syretro.Localization
             foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var ignoreAttr = prop.GetCustomAttributes(typeof(IgnoreAttribute), false);
-                var lotalizAttr = prop.GetCustomAttributes(typeof(LocalisationTypeAttribute), false);
+                var localeTypeAttribute = prop.GetCustomAttributes(typeof(LocalisationTypeAttribute), false);
                 if (ignoreAttr.Any())
                 {
                     var currentAttr = ignoreAttr[0] as IgnoreAttribute;
-                    var currentLocalizAttr = lotalizAttr.Any() ? lotalizAttr[0] as LocalisationTypeAttribute : null;
+                    var currentLocalizAttr = localeTypeAttribute.Any() ? localeTypeAttribute[0] as LocalisationTypeAttribute : null;
                     if (currentAttr != null)
                     {
                         // The unit flags pick the inner text: hours the seconds texts, days
@@ -114,10 +114,10 @@ namespace Syretro.Localization
             foreach (var prop in typeof(Texts).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 var ignoreAttr = prop.GetCustomAttributes(typeof(IgnoreAttribute), false);
-                var lotalizAttr = prop.GetCustomAttributes(typeof(LocalisationTypeAttribute), false);
+                var localeTypeAttribute = prop.GetCustomAttributes(typeof(LocalisationTypeAttribute), false);
                 if (ignoreAttr.Any())
                 {
-                    var currentLocalizAttr = lotalizAttr.Any() ? lotalizAttr[0] as LocalisationTypeAttribute : null;
+                    var currentLocalizAttr = localeTypeAttribute.Any() ? localeTypeAttribute[0] as LocalisationTypeAttribute : null;
                     if (currentLocalizAttr != null)
                     {
                         if (currentLocalizAttr.LocaleType == type)
