@@ -208,9 +208,9 @@ namespace Syretro.Controls.FilesViewer
                                         // Picture files are decoded directly and scaled to a
                                         // square thumbSize by thumbSize image.
                                         System.Drawing.Image img = System.Drawing.Image.FromFile(this[nextFileIndex]);
-                                        System.Drawing.Image img3 = PresentationImageHelper.FixedSize(img, thumbSize, thumbSize);
+                                        System.Drawing.Image fixedImg = PresentationImageHelper.FixedSize(img, thumbSize, thumbSize);
                                         {// convert to bitmap source
-                                            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(img3);
+                                            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(fixedImg);
                                             IntPtr hBitmap = bmp.GetHbitmap();
                                             newIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                                                                                                   hBitmap,
@@ -221,7 +221,7 @@ namespace Syretro.Controls.FilesViewer
                                             // images and the file they were read from are let go.
                                             NativeCodeHelper.DeleteObject(hBitmap);
                                             bmp.Dispose();
-                                            img3.Dispose();
+                                            fixedImg.Dispose();
                                             img.Dispose();
                                         }
                                         }
@@ -265,8 +265,8 @@ namespace Syretro.Controls.FilesViewer
                                     // while ".PNG" keeps it.
                                     if (Path.GetExtension(this[nextFileIndex]).EndsWith(".png"))
                                     {
-                                        string sndpath = "pack://application:,,,/Assets/Images/png-file.png";
-                                        newIcon = new BitmapImage(new Uri(sndpath, UriKind.RelativeOrAbsolute));
+                                        string path = "pack://application:,,,/Assets/Images/png-file.png";
+                                        newIcon = new BitmapImage(new Uri(path, UriKind.RelativeOrAbsolute));
                                         
                                     }
                                 }
