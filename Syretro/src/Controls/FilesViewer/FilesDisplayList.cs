@@ -147,8 +147,8 @@ namespace Syretro.Controls.FilesViewer
         {
             lock (locker)
             {
-                bool first = false;
-                int lastIndexProcessed = -1;
+                bool firstIndexRecorded = false;
+                int firstIndexProcessed = -1;
                 for (int i = 0; i < iconsCountLimit; i++)
                 {
                     var nextFileIndex = GetCycleIndex(currentIndex + i);
@@ -160,16 +160,16 @@ namespace Syretro.Controls.FilesViewer
                     // With fewer than three files the cycle wraps back to the first index. With
                     // Count 2 and currentIndex 1, slots get 1 and 0, then 1 repeats and the loop
                     // stops.
-                    if (first && lastIndexProcessed == nextFileIndex)
+                    if (firstIndexRecorded && firstIndexProcessed == nextFileIndex)
                     {//without this check we would process the same file nmultiple times and update icons nmultiple times. 
                         break;
                     }
                     else
                     {
-                        if (!first)
+                        if (!firstIndexRecorded)
                         {
-                            lastIndexProcessed = nextFileIndex;
-                            first = true;
+                            firstIndexProcessed = nextFileIndex;
+                            firstIndexRecorded = true;
                         }
                     }
                     BitmapSource newIcon = null;
