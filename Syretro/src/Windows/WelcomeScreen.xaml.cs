@@ -52,16 +52,16 @@ namespace Syretro.Windows
             var resources = Assembly.GetCallingAssembly().GetManifestResourceNames();
 
             // Only get the changelog ones
-            var changelogResources = resources.Where(l => l.Contains(".Changelog.")).ToList();
+            var changelogResources = resources.Where(name => name.Contains(".Changelog.")).ToList();
 
             // Create a new mapping containing the actual resource name and the normal name
-            var map = changelogResources.Select(i =>
+            var map = changelogResources.Select(name =>
                                                     {
-                                                        string r = i;
+                                                        string relativePath = name;
                                                         bool replace = false;
-                                                        if (i.Contains(".Changelog."))
+                                                        if (name.Contains(".Changelog."))
                                                         {
-                                                            r = i.Replace(".Changelog.", "\\");
+                                                            relativePath = name.Replace(".Changelog.", "\\");
                                                             replace = true;
                                                         }
                                                         // Resource names use dots for both folders and the
@@ -69,7 +69,7 @@ namespace Syretro.Windows
                                                         // folder separator, e.g. "A.Changelog.css.site.css"
                                                         // becomes "A\css\site.css" and then
                                                         // "A.Changelog\css\site.css".
-                                                        string[] pathSplit = r.Split('.');
+                                                        string[] pathSplit = relativePath.Split('.');
                                                         string finalPath =
                                                             String.Join("\\",
                                                                         pathSplit.Take(pathSplit.Length - 1)) +
@@ -77,7 +77,7 @@ namespace Syretro.Windows
                                                         // The assembly prefix stays one folder named after the
                                                         // resource prefix, with the changelog's folders below it.
                                                         if (replace) finalPath = finalPath.Insert(finalPath.IndexOf('\\'), ".Changelog");
-                                                        return new { s = i, normalPath = finalPath };
+                                                        return new { resourceName = name, normalPath = finalPath };
                                                     });
 
             // Temporary path
@@ -94,16 +94,16 @@ namespace Syretro.Windows
 
             Directory.CreateDirectory(dir);
 
-            string final = string.Empty;
+            string indexPath = string.Empty;
 
             // Extract each file from the map
-            foreach (var r in map)
+            foreach (var entry in map)
             {
                 // Open the file
-                Stream s = Assembly.GetCallingAssembly().GetManifestResourceStream(r.s);
+                Stream resourceStream = Assembly.GetCallingAssembly().GetManifestResourceStream(entry.resourceName);
 
                 // Create the file
-                string path = Path.Combine(dir, r.normalPath);
+                string path = Path.Combine(dir, entry.normalPath);
 
                 // Create the directory if it doesn't exist
                 string dirpath = Path.GetDirectoryName(path);
@@ -113,18 +113,18 @@ namespace Syretro.Windows
                     Directory.CreateDirectory(dirpath);
                 }
 
-                CopyFile(s, path);
-                s.Close();
+                CopyFile(resourceStream, path);
+                resourceStream.Close();
 
                 // Any path containing "index.html" overwrites this, so with several matches the
                 // last one extracted is returned; with none the result is an empty string.
                 if (path.Contains("index.html"))
                 {
-                    final = path;
+                    indexPath = path;
                 }
             }
 
-            return final;
+            return indexPath;
         }
 
         private void CopyFile(Stream source, string destination, int bufferSize = 1024 * 1024, bool resetInputStreamPosition = true)
