@@ -282,10 +282,10 @@ namespace Syretro.Controls
 
                 // Fields are cleared only after the fade-out has finished, so the user never sees
                 // the text disappear while it is still visible.
-                PinnedToElementTimelineList fnameOpacityOut = HintTextBox.CreateAnimationList(this, null, false, HandoffBehavior.SnapshotAndReplace)
+                PinnedToElementTimelineList hintOpacityOut = HintTextBox.CreateAnimationList(this, null, false, HandoffBehavior.SnapshotAndReplace)
                     .LinearFadeOut(Icons.AnimationTime, FillBehavior.Stop);
 
-                fnameOpacityOut.Begin((oo, args) =>
+                hintOpacityOut.Begin((oo, args) =>
                 {
                     // Passing true keeps Hint and clears only Password.
                     ClearFields(true);
