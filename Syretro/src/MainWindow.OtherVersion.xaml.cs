@@ -40,7 +40,7 @@ namespace Syretro
         private bool _finalStepScheduled;
         private bool needToSave;
         private bool _isProcessRunning;
-        private bool _crypting;
+        private bool _progressEnabled;
         private bool wasFileChanged;
         private bool FilesDisplayListError;
         private bool _sliderHandlerAttached;
@@ -475,7 +475,7 @@ namespace Syretro
         private void ProcessStarted(object sender, EventArgs<string> e)
         {
             OutputLocation = e.Parameter;
-            _crypting = true;
+            _progressEnabled = true;
             _finalStepScheduled = false;
             needToSave = false;
             wasFileChanged = false;
@@ -522,7 +522,7 @@ namespace Syretro
             bool canAnimate = true;
             // Slides only happen below 100%, after the first slide has ended (_sliderReady), and
             // while a run is active.
-            if (e.Percent < 100 && _sliderReady && _crypting && canAnimate)
+            if (e.Percent < 100 && _sliderReady && _progressEnabled && canAnimate)
             {
                 canAnimate = false;
                 // The bottom margin grows by 2 per percent from 132. For example, 50% gives 232
